@@ -1,4 +1,3 @@
-using Elmelia.Extensions;
 using PelreLia.App.Actions;
 using PelreLia.App.Audio;
 using PelreLia.App.Audio.WaveForm;
@@ -663,7 +662,7 @@ namespace PelreLia.App
 			// The shutdown notice goes out before the connection stops, so remote stations can
 			// tell a shutdown apart from a lost connection. The logger stops last so the earlier
 			// steps can still log.
-			Connection.SendNoWinamp(remoteShutdown: true, dump: true);
+			Connection.SendNoWinamp(shutdown: true, force: true);
 			Connection.Stop();
 			Logger.Instance.Stop();
 		}
@@ -829,7 +828,7 @@ namespace PelreLia.App
 				CurrentFrame = -1;
 				Countdown = false;
 				Online = false;
-				Connection.SendNoWinamp();
+				Connection.SendNoWinamp(false);
 				MediaPlayer.Initialise();
 			}
 			Connection.SendHeartbeat();
@@ -1010,7 +1009,7 @@ namespace PelreLia.App
 			}
 			else
 			{
-				streamingTransfer = FileTransferManager.SetStreamingFile();
+				streamingTransfer = FileTransferManager.SetStreamingFile(null);
 			}
 			// Cleared so the previous track's waveform is not sent with the new file.
 			waveFormData = null;
@@ -1018,7 +1017,7 @@ namespace PelreLia.App
 			{
 				WaveFormProvider.Request(CurrentFile);
 			}
-			Connection.SendUpdate(CurrentFile, LocalEditing, Timeline, MediaPlayer.Playlist, waveFormData, VolumeValue);
+			Connection.SendUpdate(CurrentFile, LocalEditing, Timeline, MediaPlayer.Playlist, waveFormData, VolumeValue, true);
 			OnFileChanged(CurrentFile, remote: false);
 		}
 
@@ -1277,7 +1276,7 @@ namespace PelreLia.App
 		{
 			if (Connection.IsLocal && TimelineData.SaveLocal(CurrentFile, Connection.HostName))
 			{
-				Connection.SendUpdate(CurrentFile, LocalEditing, Timeline, MediaPlayer.Playlist, waveFormData, VolumeValue);
+				Connection.SendUpdate(CurrentFile, LocalEditing, Timeline, MediaPlayer.Playlist, waveFormData, VolumeValue, true);
 			}
 		}
 
@@ -1293,7 +1292,7 @@ namespace PelreLia.App
 		{
 			if (Connection.IsLocal)
 			{
-				Connection.SendUpdate(CurrentFile, LocalEditing, Timeline, MediaPlayer.Playlist, waveFormData, VolumeValue);
+				Connection.SendUpdate(CurrentFile, LocalEditing, Timeline, MediaPlayer.Playlist, waveFormData, VolumeValue, true);
 			}
 		}
 

@@ -1211,7 +1211,7 @@ namespace PelreLia.App
         {
             switch (action)
             {
-                case HelpPanel.Action.Logo:
+                case HelpPanel.Action.ShowSplash:
                     pnlSplash.BringToFront();
                     pnlSplash.Visible = true;
                     pnlSplash.ShowInfo = true;

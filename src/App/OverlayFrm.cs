@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using PelreLia.App.Config;
 using PelreLia.App.Controls;
 using PelreLia.App.Properties;
-using PelreLia.Time;
 
 namespace PelreLia.App
 {

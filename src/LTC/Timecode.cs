@@ -10,7 +10,6 @@ namespace PelreLia.LTC {
     /// waveform and rate settings are static, so every instance and every provider shares them.
     /// </summary>
     struct Timecode {
-        public static readonly Timecode ZERO = new(0);
 
         static float maxAmplitude = 0.7f;
         /// <summary>
@@ -124,6 +123,8 @@ namespace PelreLia.LTC {
                 fractionalSamplesPerFrame--;
             }
         }
+
+        public static readonly Timecode ZERO = new(0);
 
         public short Hours { get; private set; }
         public short Minutes { get; private set; }

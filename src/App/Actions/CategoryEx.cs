@@ -1,4 +1,3 @@
-using Elmelia_Data;
 using System;
 
 namespace PelreLia.App.Actions {

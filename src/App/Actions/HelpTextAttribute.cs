@@ -1,4 +1,3 @@
-using Elmelia_Data;
 using System;
 using System.Reflection;
 using System.Windows.Forms;

@@ -1,5 +1,4 @@
 using PelreLia.App.Config.Registry;
-using PelreLia.App.Config.UpgradeScripts;
 using PelreLia.App.Model;
 using PelreLia.App.Outputs;
 using PelreLia.LTC;

@@ -4,7 +4,6 @@ using PelreLia.Util;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Action = PelreLia.App.Actions.Action;
 
 namespace PelreLia.App.Controls
 {

@@ -291,7 +291,7 @@ namespace PelreLia.App.Model {
 			Remove(oldEvent);
 			UndoBuffer.PushCueDeleted(oldEvent);
 
-			Add(newEvent);
+			if(Add(newEvent))
 			UndoBuffer.PushCueAdded(newEvent);
 
 			UndoBuffer.EndChain();
@@ -313,7 +313,7 @@ namespace PelreLia.App.Model {
 					UndoBuffer.PushCueDeleted(prev);
 				}
 
-				Add(e);
+				if(Add(e))
 				UndoBuffer.PushCueAdded(e);
 			}
 
@@ -389,7 +389,7 @@ namespace PelreLia.App.Model {
 					// Frame is read-only, so a move is a delete plus a new cue. This path has no
 					// range check.
 					var tweaked = new TimelineEvent(nearest.Frame + frameDelta, nearest);
-					Add(tweaked);
+					if(Add(tweaked))
 					UndoBuffer.PushCueAdded(tweaked);
 					UndoBuffer.EndChain();
 				} else {
@@ -400,7 +400,7 @@ namespace PelreLia.App.Model {
 						// 1800, delta +5, a cue at 1798 would land on 1803 and is dropped.
 						if(newFrame >= 0 && newFrame <= this.TotalFrames) {
 							var tweaked = new TimelineEvent(newFrame, e);
-							Add(tweaked);
+							if(Add(tweaked))
 							UndoBuffer.PushCueAdded(tweaked);
 						}
 					}
@@ -437,10 +437,10 @@ namespace PelreLia.App.Model {
 			foreach(TimelineEvent e in DeleteAllCues()) {
 				if(filter(e)) {
 					var u = new TimelineEvent(e.Frame, index++, e.Type, e.Notes, e.Section);
-					Add(u);
+					if(Add(u))
 					UndoBuffer.PushCueAdded(u);
 				} else {
-					Add(e);
+					if(Add(e))
 					UndoBuffer.PushCueAdded(e);
 				}
 			}

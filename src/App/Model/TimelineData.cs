@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PelreLia.App.Model.TimelineFile;
 using PelreLia.App.Net.Packets;
 using PelreLia.Util;
 

@@ -11,7 +11,7 @@ namespace PelreLia.App.Model {
 	public sealed class TimelineEvent: IComparable<TimelineEvent> {
 		public static readonly Regex PATTERN_ENTRY			= new Regex(@"^\s*(?<cue>\[(?<number>[0-9]+)\])?\s*(?<timestamp>-?(?<time>[0-9:]+))\s*(?<type>[a-z\*\-]*)\s*(:\s*(?<notes>.*))?$");
 		private static readonly Regex PATTERN_DIGITS		= new Regex(@"^[0-9]+$");
-		private static readonly Regex PATTERN_TIMECODE		= new Regex(@"^(-)?([0-9]{1,3}):([0-9]{2}):([0-9]{2})$");
+		private static readonly Regex PATTERN_TIMECODE		= new Regex(@"^(-)?(?:(?<hours>[0-9]+):)??([0-9]{1,3}):([0-9]{2}):([0-9]{2})$");
 
 		internal const int MAX_NOTE_LENGTH = 64;
 		
@@ -232,9 +232,9 @@ namespace PelreLia.App.Model {
 
 				if((m = PATTERN_TIMECODE.Match(str)).Success) {
 					bool isReversed = m.Groups[1].Success;
-					// The fields count minutes, seconds and frames at the source rate: at 25 fps
-					// "1:02:10" is 1×60×25 + 2×25 + 10 = 1560.
-					int hr = int.Parse(m.Groups[2].Value) * 60 * sourceFrameRate;
+					// The fields count minutes, seconds and frames at the source rate, after optional
+					// hours: at 25 fps "1:02:10" is 1×60×25 + 2×25 + 10 = 1560.
+					int hr = (int.Parse(m.Groups[2].Value) + (m.Groups["hours"].Success ? int.Parse(m.Groups["hours"].Value) * 60 : 0)) * 60 * sourceFrameRate;
 					int min = int.Parse(m.Groups[3].Value) * sourceFrameRate;
 					int sec = int.Parse(m.Groups[4].Value);
 					int sum = hr + min + sec;

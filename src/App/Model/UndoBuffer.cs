@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PelreLia.App.Controls.Panels;
 using PelreLia.App.Controls.Panels.Timeline;
-using PelreLia.App.Model.TimelineFile;
 
 namespace PelreLia.App.Model
 {

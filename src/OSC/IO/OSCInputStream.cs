@@ -235,6 +235,7 @@ namespace PelreLia.OSC.IO
                     Align();
                     Position = start;
                     Read(buffer, 0, buffer.Length);
+                    Align(); // skips the padding again, so the next element starts aligned
                     // The buffer length includes the null terminator, which is dropped before
                     // decoding.
                     var trimmed = buffer.Take(buffer.Length - 1).ToArray(); // Remove null from end

@@ -273,7 +273,7 @@ namespace PelreLia.OSC.Outputs
 
             // Sends while disarmed or editing. In Lazy mode it sends only when the active cue
             // matches OutputCue.
-            if (Armed == ArmedState.Off || Armed == ArmedState.Edit || (Armed == ArmedState.Lazy && ActiveCue == OutputCue))
+            if (Armed == ArmedState.Disarmed || Armed == ArmedState.Edit || (Armed == ArmedState.Lazy && ActiveCue == OutputCue))
             {
                 sender?.SendMessage("/pelrelia/cue", outputCue);
             }

@@ -117,7 +117,7 @@ namespace PelreLia.App.Controls.Panels
         ? cue.Frame
         : timeSource.TotalFrames - cue.Frame;
       if (Settings.Display.Highlight == HighlightType.ForwardOffset)
-        frame += (int)Math.Round(timeSource.HourOffset * Timecode.FramesPerHour + timeSource.MinuteOffset * Timecode.FramesPerMinute);
+        frame += (int)Math.Round(timeSource.HourOffset * LTC.Timecode.FramesPerHour + timeSource.MinuteOffset * LTC.Timecode.FramesPerMinute);
 
       var timeText = (Settings.Display.Highlight.isForward() ? "" : "-")
         + frame.ToTimeString(Core.Framerate, Settings.Display.Highlight == HighlightType.ForwardOffset);

@@ -3,7 +3,6 @@ using PelreLia.App.Controls.Fields;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Action = PelreLia.App.Actions.Action;
 
 namespace PelreLia.App.Controls.Panels
 {

@@ -78,7 +78,7 @@ namespace PelreLia.App.Controls.Panels
 
         #region Overrides of HotkeyPanel
 
-        protected override void OnResize(EventArgs eventargs)
+        protected override void OnResize(System.EventArgs eventargs)
         {
             base.OnResize(eventargs);
 

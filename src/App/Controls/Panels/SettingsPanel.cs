@@ -1,6 +1,5 @@
 using PelreLia.App.Audio;
 using PelreLia.App.Config;
-using PelreLia.App.Controls.Input;
 using PelreLia.App.Model;
 using System;
 using System.Collections.Generic;

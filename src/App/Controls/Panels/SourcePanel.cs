@@ -1,9 +1,7 @@
 #region Using Directives
 
 using PelreLia.App.Actions;
-using PelreLia.App.Analytics;
 using PelreLia.App.Net;
-using PelreLia.Logging;
 using PelreLia.Util;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 #region Using Directives
 
-using PelreLia.App.Analytics;
 using PelreLia.App.Config;
-using PelreLia.Logging;
 using PelreLia.Properties;
 using PelreLia.Util;
 using System.Drawing;

@@ -30,7 +30,7 @@ namespace PelreLia.App.Controls.Panels.Output {
             this.btnAddOutput = new PelreLia.App.Controls.FunctionButton();
             this.pnlOutputScroll = new System.Windows.Forms.Panel();
             this.pnlOutputs = new System.Windows.Forms.Panel();
-            this.newOutputDropdown = new PelreLia.App.Controls.NewOutputDropdown();
+            this.newOutputDropdown = new PelreLia.App.Controls.Panels.Output.NewOutputDropdown();
             this.layout.SuspendLayout();
             this.pnlOutputScroll.SuspendLayout();
             this.SuspendLayout();

@@ -1,7 +1,6 @@
 namespace PelreLia.App.Controls.Panels.Playlist
 {
     using Actions;
-    using Cues;
     using Net;
     using Player;
     using System;

@@ -59,7 +59,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 		private InternalTimecodeSource internalTimecodeSource;
 		private string timecodeDeviceType;
 
-		private TimecodeSource source = TimecodeSource.Disabled;
+		private TimecodeSource source = TimecodeSource.PlayHead;
 		private bool outputEnabled = false;
 		private bool offsetEnabled = false;
 
@@ -281,7 +281,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 
 			// The frame offset is highlighted only when output is on, the source is disabled and
 			// an offset mode is chosen.
-			offsetEnabled = outputEnabled && timecodeProvider.Source == TimecodeSource.Disabled && TimecodeOffset != 0;
+			offsetEnabled = outputEnabled && timecodeProvider.Source == TimecodeSource.PlayHead && TimecodeOffset != 0;
 
 			nsHours.OnTick ();
 			nsMinutes.OnTick ();
@@ -298,7 +298,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 			{
 				// When the source is not internal, Stop is used to cancel an overrun, and only
 				// while the source is disabled and Core is overrunning.
-				btnStop.Enabled = source == TimecodeSource.Disabled && core.Overrun;
+				btnStop.Enabled = source == TimecodeSource.PlayHead && core.Overrun;
 				btnRun.Enabled = false;
 				return;
 			}
@@ -418,7 +418,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 				internalTimecodeSource.Stop ();
 				Timecode = internalTimecodeSource.Timecode;
 			}
-			else if (source == TimecodeSource.Disabled)
+			else if (source == TimecodeSource.PlayHead)
 			{
 				core.Overrun = false;
 			}

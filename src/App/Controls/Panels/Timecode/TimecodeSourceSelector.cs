@@ -83,7 +83,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
             }
         }
 
-        private TimecodeOutput timecodeOffset = TimecodeOutput.Never;
+        private TimecodeOutput timecodeOffset = TimecodeOutput.Disabled;
         public TimecodeOutput TimecodeOffset
         {
             get => timecodeOffset;
@@ -161,7 +161,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
         {
             base.OnPaint(e);
 
-            var playbackSource = Source != TimecodeSource.None;
+            var playbackSource = Source != TimecodeSource.PlayHead;
 
             // Reflects the switch setting alone; the switch outline and label use this value,
             // while OutputEnabled below also counts the selected source.
@@ -223,11 +223,11 @@ namespace PelreLia.App.Controls.Panels.Timecode
                 : ryb;
 
             // The offset path is highlighted only when no source is selected.
-            var pOffset = source == TimecodeSource.None
+            var pOffset = source == TimecodeSource.PlayHead
                 ? pyp
                 : ryp;
 
-            var bOffset = source == TimecodeSource.None
+            var bOffset = source == TimecodeSource.PlayHead
                 ? pyb
                 : ryb;
 
@@ -236,7 +236,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
                 ? rTbp
                 : pOffset;
 
-            var bPlayhead = source == TimecodeSource.None
+            var bPlayhead = source == TimecodeSource.PlayHead
                 ? pyb
                 : ryb;
 

@@ -366,7 +366,7 @@ namespace PelreLia.App.Controls.Panels.Timeline {
 			if(Settings.Display.Highlight == HighlightType.ForwardOffset) {
 				// The source's hour and minute offsets are converted to frames and rounded before
 				// being added.
-				framesAway += (int) Math.Round(timeSource.HourOffset * Timecode.FramesPerHour + timeSource.MinuteOffset * Timecode.FramesPerMinute);
+				framesAway += (int) Math.Round(timeSource.HourOffset * LTC.Timecode.FramesPerHour + timeSource.MinuteOffset * LTC.Timecode.FramesPerMinute);
 			}
 
 			var displayAway = (Settings.Display.Highlight.isForward() ? "" : "-") + framesAway.ToTimeString(Framerate, Settings.Display.Highlight == HighlightType.ForwardOffset);

@@ -861,7 +861,7 @@ namespace PelreLia.App.Controls.Panels.Timeline
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (drag.Target == TimelinePanelDragType.None) { return; }
+            if (drag.Target == TimelinePanelTarget.None) { return; }
             drag.Update(GetClickedFrame(e.Location));
         }
 

@@ -1,4 +1,3 @@
-using CinemaTime.Common.Library;
 using PelreLia.App.Model;
 using PelreLia.Util;
 using System;

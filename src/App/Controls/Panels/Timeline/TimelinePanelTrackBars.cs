@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using PelreLia.App.Model.Track;
-using PelreLia.Util.Deprecation;
 
 namespace PelreLia.App.Controls.Panels.Timeline
 {

@@ -1,0 +1,7 @@
+namespace PelreLia.App.Actions {
+    public enum ActionState {
+        KeyDown = 0,
+        KeyUp,
+        Cancel
+    }
+}

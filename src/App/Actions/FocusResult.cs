@@ -1,0 +1,9 @@
+namespace PelreLia.App.Actions {
+    public enum FocusResult {
+        Propagate,
+        Pass,
+        Consume,
+        CancelPass,
+        CancelConsume
+    }
+}

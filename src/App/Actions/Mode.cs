@@ -1,0 +1,7 @@
+namespace PelreLia.App.Actions {
+    public enum Mode {
+        Ignore,
+        Playback,
+        Edit
+    }
+}

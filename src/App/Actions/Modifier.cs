@@ -1,0 +1,6 @@
+namespace PelreLia.App.Actions {
+    public enum Modifier {
+        Ignore,
+        Require
+    }
+}

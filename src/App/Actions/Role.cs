@@ -1,0 +1,7 @@
+namespace PelreLia.App.Actions {
+    public enum Role {
+        Ignore,
+        Server,
+        Client
+    }
+}

@@ -1,0 +1,6 @@
+namespace PelreLia.App.Controls {
+    public enum ExpandSide {
+        Left,
+        Right
+    }
+}

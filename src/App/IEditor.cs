@@ -1,0 +1,5 @@
+namespace PelreLia.App {
+    public interface IEditor {
+        bool Editing { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace PelreLia.App.Outputs {
+    public enum OutputEvent {
+        Countdown,
+        Start
+    }
+}

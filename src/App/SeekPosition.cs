@@ -1,0 +1,8 @@
+namespace PelreLia.App {
+    public enum SeekPosition {
+        Start,
+        End,
+        NextCue,
+        PreviousCue
+    }
+}
