@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using PelreLia.Properties;
@@ -85,7 +87,7 @@ namespace PelreLia.App
 							if (allocatedFontNames.Contains(family.Name)) continue;
 
 							allocatedFontNames.Add(family.Name);
-							return fonts[resourceName] = family;
+							return fonts[resourceName] = FontconfigFamily(family, fontData) ?? family;
 						}
 
 						throw new System.Exception("Could not allocate duplicate font family for resource: " + resourceName);
@@ -100,6 +102,26 @@ namespace PelreLia.App
 			}
 
 			return fonts[resourceName];
+		}
+
+		[DllImport("libfontconfig.so.1")]
+		private static extern bool FcConfigAppFontAddFile(IntPtr config, string file);
+
+		/// <summary>
+		/// Mono's libgdiplus draws the families of a PrivateFontCollection as empty boxes but draws
+		/// the fonts fontconfig knows, so there the font is also written to a file that fontconfig
+		/// is given, and the family is taken by name. Null on .NET Framework.
+		/// </summary>
+		private static FontFamily FontconfigFamily(FontFamily family, byte[] fontData)
+		{
+			if (Type.GetType("Mono.Runtime") == null) return null;
+			var file = Path.Combine(Path.GetTempPath(), "PelreLia-" + family.Name + ".ttf");
+			try {
+				// Another instance may be writing the same file: then that one is used.
+				if (!File.Exists(file) || new FileInfo(file).Length != fontData.Length) File.WriteAllBytes(file, fontData);
+			} catch (IOException) {
+			}
+			return FcConfigAppFontAddFile(IntPtr.Zero, file) ? new FontFamily(family.Name) : null;
 		}
 
 		public static Font CreateFromResource(string resourceName, float emSize, FontStyle style, GraphicsUnit unit)

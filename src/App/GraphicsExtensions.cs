@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using PelreLia.App;
 using PelreLia.App.Controls;
-using PelreLia.App.Properties;
 using PelreLia.Util;
 using Math = System.Math;
 

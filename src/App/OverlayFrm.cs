@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using PelreLia.App.Config;
 using PelreLia.App.Controls;
-using PelreLia.App.Properties;
 
 namespace PelreLia.App
 {

@@ -4,7 +4,6 @@ using PelreLia.App.Audio;
 using PelreLia.App.Config;
 using PelreLia.App.Controls;
 using PelreLia.App.Model;
-using PelreLia.App.Properties;
 using PelreLia.Util;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
