@@ -17,6 +17,15 @@ namespace PelreLia.App.Controls
 
 		private Color? backColor;
 
+		/// <summary>
+		/// Mono's ComboBox hands the colour on to its inner TextBox, which refuses a transparent
+		/// parent's colour; the combo box itself has taken it by then.
+		/// </summary>
+		protected override void OnBackColorChanged(System.EventArgs e)
+		{
+			try { base.OnBackColorChanged(e); } catch (System.ArgumentException) { }
+		}
+
 		public ComboBoxEx()
 		{
             DrawMode = DrawMode.OwnerDrawFixed;

@@ -218,7 +218,7 @@ namespace PelreLia.App.Controls
 		/// </summary>
 		private void Invalidate(RectangleF rect)
 		{
-			Invalidate(new Rectangle((int) rect.X, (int) rect.Y, (int) rect.Width, (int) rect.Height));
+			base.Invalidate(new Rectangle((int) rect.X, (int) rect.Y, (int) rect.Width, (int) rect.Height));
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
