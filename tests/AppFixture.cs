@@ -16,6 +16,7 @@ namespace PelreLia.Tests {
 
         public AppFixture() {
             _ = TestData.Dir;
+            Application.AddMessageFilter(new KeyDownPreprocessor());
             Form = new MainFrm();
             Form.Show();
             // Past the splash, with Initialise done on the first tick.
@@ -43,6 +44,15 @@ namespace PelreLia.Tests {
         internal void Run(string actionId, params object[] args) {
             Core.HandleAction(ActionSources.Local, actionId, args);
             Pump(100);
+        }
+
+        /// <summary>
+        /// For Mono, whose DoEvents skips what its Application.Run does with a key-down before
+        /// dispatching it (PreProcessMessage, where the main window takes keys in ProcessCmdKey).
+        /// </summary>
+        private sealed class KeyDownPreprocessor : IMessageFilter {
+            public bool PreFilterMessage(ref Message m) =>
+                (m.Msg == 0x100 || m.Msg == 0x104) && Control.FromChildHandle(m.HWnd)?.PreProcessMessage(ref m) == true;
         }
 
         public void Dispose() {

@@ -135,7 +135,7 @@ namespace PelreLia.App
                 this.layout.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
                 this.layout.RowStyles.Add(new RowStyle(SizeType.Percent, 15f));
                 this.layout.RowStyles.Add(new RowStyle(SizeType.Percent, 10f));
-                this.layout.Controls.Add(this.btnNetwork, 2, 2);
+                this.layout.Controls.Add(this.btnNetwork, 3, 2);
                 this.layout.Controls.Add(this.lblMessage, 1, 1);
                 this.layout.Controls.Add(this.btnLocal, 2, 2);
                 this.layout.Controls.Add(this.chkRemember, 2, 3);

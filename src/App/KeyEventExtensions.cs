@@ -14,6 +14,9 @@ namespace PelreLia.App
             var keyboardState = new byte[256];
             // Uses the live keyboard state, so Shift and Caps Lock change the result.
             Win32.GetKeyboardState(keyboardState);
+            // For Mono, where that state is read live from X: a Shift already released when the
+            // key is handled (typed by a program) still counts, as of the key's own event.
+            if ((Control.ModifierKeys & Keys.Shift) != 0) keyboardState[(int)Keys.ShiftKey] |= 0x80;
 
             var scanCode = Win32.MapVirtualKey((uint)virtualKey, Win32.MapType.MAPVK_VK_TO_VSC);
             var stringBuilder = new StringBuilder(2);

@@ -74,6 +74,11 @@ namespace PelreLia.App
 
 		private void HandleMoveSize(object sender, EventArgs e)
 		{
+			// Mono: auto-scaling in InitializeComponent resizes the form before it has a window;
+			// storing that would overwrite the remembered bounds.
+			if (!IsHandleCreated) {
+				return;
+			}
 			switch (WindowState) {
 				case FormWindowState.Normal:
 					Settings.Registry.LogWindowPosition = Location;
@@ -110,7 +115,9 @@ namespace PelreLia.App
 			// Colour table entry 0 is the empty default, so level value 0 maps to \cf1, the first
 			// colour added in InitLog.
 			var colorIndex = (int) e.Level + 1;
-			var message = $"\\cf{colorIndex}\n{EscapeRtf(e.Line)}\\par\n";
+			// Mono: a space, not a newline, ends \cf here; Mono's reader skips the newline and
+			// takes the line's leading digits as part of the colour number.
+			var message = $"\\cf{colorIndex} {EscapeRtf(e.Line)}\\par\n";
 			var newLog = $"{logText}{message}";
 			// Drops the oldest whole messages; 5 is the length of "\par\n". If no separator lies
 			// past position 0, only the last MAX_BACKLOG_LENGTH characters are kept.

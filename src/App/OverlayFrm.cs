@@ -49,6 +49,12 @@ namespace PelreLia.App
 
 		private void HandleMoveSize(object sender, EventArgs e)
 		{
+			// Mono: auto-scaling in InitializeComponent resizes the form before it has a window;
+			// storing that would overwrite the remembered bounds.
+			if (!this.IsHandleCreated)
+			{
+				return;
+			}
 			// Only the Normal state records position and size, so maximised or minimised bounds
 			// never replace the restore bounds.
 			if (this.WindowState == FormWindowState.Normal)

@@ -26,6 +26,11 @@ namespace PelreLia.App
 		{
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(true);
+			// Mono: libgdiplus draws text through Pango, which knows only the fonts there when it
+			// first draws, so the embedded fonts are loaded before any window is made.
+			foreach (var font in Fonts.TimeFonts) _ = font.FontFamily;
+			_ = Fonts.FontAwesome;
+			_ = Fonts.LatoHeavy;
 			string dataArg = null;
 			// Arguments starting with "-" become lowercase flags without the dash. The first other
 			// argument is the data path, and any later ones are ignored.

@@ -87,7 +87,8 @@ namespace PelreLia.App
 		{
 			foreach (var intf in NetworkInterface.GetAllNetworkInterfaces().Where(intf => intf.NetworkInterfaceType != NetworkInterfaceType.Loopback)) {
 				foreach (var ucip in intf.GetIPProperties().UnicastAddresses.Where(ucip => Equals(ucip.Address, address))) {
-					return ucip.PrefixLength;
+					// Counted from IPv4Mask: Mono does not implement PrefixLength.
+					return ucip.IPv4Mask.GetAddressBytes().Sum(b => Convert.ToString(b, 2).Count(c => c == '1'));
 				}
 			}
 

@@ -266,7 +266,10 @@ namespace PelreLia.App.Actions {
             var methods = instance.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (var method in methods) {
                 var methodActions = new List<Action>();
-                foreach (ActionAttribute actionAttr in method.GetCustomAttributes(typeof(ActionAttribute), false)) {
+                // Bindings that need more modifiers come first, so Ctrl+Shift+R is not taken by the
+                // Ctrl+R binding of the same method: the order attributes come in differs between
+                // runtimes (Mono gives them as written).
+                foreach (ActionAttribute actionAttr in method.GetCustomAttributes(typeof(ActionAttribute), false).Cast<ActionAttribute>().OrderByDescending(a => a.Modifiers)) {
                     methodActions.Add(AddAction(listener, instance, method, actionAttr));
                 }
                 // Now that we have a full set of actions for the listener, pair up the client/server actions:
@@ -351,6 +354,12 @@ namespace PelreLia.App.Actions {
             }
             foreach (var action in matchedActions) {
                 ActionTriggered?.Invoke(action.Id, actionArgs);
+            }
+            // A key runs only its bindings that need the most modifiers: Ctrl+F2 edits the section,
+            // not also the note, as a second binding of the same method would not run either.
+            if (e != null && handledActions.Count > 0) {
+                var mostModifiers = handledActions.Max(action => action.Modifiers);
+                handledActions.RemoveAll(action => action.Modifiers < mostModifiers);
             }
             handledActions.Sort();
             foreach (var action in handledActions) {

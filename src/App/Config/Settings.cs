@@ -513,7 +513,13 @@ namespace PelreLia.App.Config
                             var value = readProp.GetValue(read);
                             Util.Logger.DebugDebug("SETTINGS: Reading setting {0} => {1}", memberInfo.Name, value);
                             // A null source value is skipped, so the target keeps its default.
-                            if (value != null)
+                            // Sections are merged as in the fields pass below, so they keep
+                            // their save callbacks.
+                            if (value != null && value.GetType().IsClass && value.GetType().Namespace == typeof(Settings).Namespace)
+                            {
+                                ReadSettings(pi.GetValue(target), value);
+                            }
+                            else if (value != null)
                             {
                                 pi.SetValue(target, value);
                             }

@@ -37,6 +37,8 @@ namespace PelreLia.App.Controls
 
 		public Font Marlett { get; private set; }
 
+		private string closeGlyph = "r";
+
 		public DialogPanel()
 		{
 			SetStyle(ControlStyles.AllPaintingInWmPaint, true);
@@ -54,7 +56,11 @@ namespace PelreLia.App.Controls
 			TitleBarSize = (System.Math.Max(8, tbSize+1)+4);
 			TitleFont = new Font(Font.FontFamily, TitleBarSize * 0.45f, FontStyle.Bold, GraphicsUnit.Pixel);
 			// The glyph size follows the bar: 29 px gives 15.2 px.
-			Marlett = new Font(new FontFamily("Marlett"), (TitleBarSize * 0.8f)-8, FontStyle.Regular, GraphicsUnit.Pixel);
+			// Mono: Marlett is a Windows font; where it is missing FontAwesome's cross stands in
+			// for its "r".
+			var marlett = new FontFamily("Marlett");
+			closeGlyph = marlett.Name == "Marlett" ? "r" : "\uF00D";
+			Marlett = new Font(closeGlyph == "r" ? marlett : Fonts.FontAwesome, (TitleBarSize * 0.8f)-8, FontStyle.Regular, GraphicsUnit.Pixel);
 			// The content area drops below the bar when it is shown or Text is set. Padding
 			// follows it, so docked children start under the title. This runs only on resize, so
 			// changes to ShowTitleBar or Text apply at the next resize.
@@ -87,7 +93,7 @@ namespace PelreLia.App.Controls
 			if(ShowCloseButton)
 			{
 				var rect = new RectangleF(ClientRectangle.Width - TitleBarSize, 0, TitleBarSize, TitleBarSize);
-				e.Graphics.DrawString("r", Marlett, new SolidBrush(mouseOverClose ? highlightColour : fontColour), rect, Util.StringFormats.CENTER_BOX);
+				e.Graphics.DrawString(closeGlyph, Marlett, new SolidBrush(mouseOverClose ? highlightColour : fontColour), rect, Util.StringFormats.CENTER_BOX);
 			}
 		}
 

@@ -394,6 +394,7 @@ namespace PelreLia.App.Outputs {
                 throw new ArgumentException("Specified type " + outputType.Name + " is not an IOutput");
             }
             if (Accept(Output.Create(outputType, this))) {
+                HandleArmedChanged();
                 OnOutputsChanged();
                 return true;
             }

@@ -190,8 +190,8 @@ namespace PelreLia.App.Player
 
 		private void HandlePlaybackStopped(object sender, StoppedEventArgs e)
 		{
-			// The Playlist will handle the track's finishing;
-			// we only handle the reaction.
+			// A stop that was not asked for is the end of the track: the next entry follows.
+			var ended = status == PlayState.Playing;
 			status = PlayState.Stopped;
 			desiredState = PlaybackState.Stopped;
 			CreateReader();
@@ -199,6 +199,7 @@ namespace PelreLia.App.Player
 			{
 				reader.Position = 0;
 			}
+			if (ended) Playlist.Next();
 		}
 
 		private void ApplyVolume()

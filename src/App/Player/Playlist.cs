@@ -281,9 +281,10 @@ namespace PelreLia.App.Player {
             // No list file leaves the entries untouched and raises no Changed.
             if (m3uFile == null) return;
             entries.Clear();
-            // A missing file still clears the list and raises Changed.
+            // A missing file still clears the list and raises Changed. An .m3u is read in code
+            // page 1252, as Save As writes it.
             if (m3uFile.Exists) using (var stream = m3uFile.OpenRead())
-            using (TextReader reader = new StreamReader(stream, Encoding.UTF8)) ReadM3U(reader);
+            using (TextReader reader = new StreamReader(stream, m3uFile.Extension.ToLowerInvariant() == ".m3u" ? Encoding.GetEncoding(1252) : Encoding.UTF8)) ReadM3U(reader);
 
             OnChanged();
         }

@@ -84,7 +84,7 @@ namespace PelreLia.App.Config.Registry
 
         private void WriteValue(string key, string name, string value)
         {
-            using (var key1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\PelreLia" + (key == "" ? "" : @"\") + @"\" + key))
+            using (var key1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\PelreLia" + (key == "" ? "" : @"\") + key))
             {
                 key1?.SetValue(name, value, RegistryValueKind.String);
             }
@@ -92,7 +92,7 @@ namespace PelreLia.App.Config.Registry
 
         private string ReadValue(string key, string name, string defaultValue = null)
         {
-            using (var key1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\PelreLia" + (key == "" ? "" : @"\") + @"\" + key))
+            using (var key1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\PelreLia" + (key == "" ? "" : @"\") + key))
             {
                 return (string)key1?.GetValue(name, defaultValue) ?? defaultValue;
             }

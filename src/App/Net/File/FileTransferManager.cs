@@ -255,7 +255,9 @@ namespace PelreLia.App.Net.File {
 				bool mismatchedHash = false;
 				if (file.Exists) {
 					LocalFile localFile = GetLocalFile(file);
-					mismatchedHash = localFile.Hash != packet.Hash || localFile.LastWriteTimeUtc != packet.LastWriteTimeUtc;
+					// For Mono: it sets file times to the microsecond only, so a saved copy may be up
+					// to 9 ticks off the sender's time.
+					mismatchedHash = localFile.Hash != packet.Hash || Math.Abs((localFile.LastWriteTimeUtc - packet.LastWriteTimeUtc).Ticks) >= 10;
 				} else {
 					RemoveLocalFile(file);
 				}
