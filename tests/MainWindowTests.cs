@@ -59,6 +59,10 @@ namespace PelreLia.Tests {
                 Point at = control.PointToScreen(new Point(20, control.Height / 2));
                 Win32Tests.Xdotool($"mousemove {at.X} {at.Y} click 1");
             }
+            // Above any other window, and closed should the clicks go astray.
+            prompt.TopMost = true;
+            var giveUp = new Timer { Interval = 5000, Enabled = true };
+            giveUp.Tick += (sender, e) => prompt.Close();
             prompt.Shown += (sender, e) => {
                 // Both choices side by side on their row.
                 Assert.True(Part("btnLocal").Top == Part("btnNetwork").Top && Part("btnLocal").Right <= Part("btnNetwork").Left);
@@ -66,6 +70,7 @@ namespace PelreLia.Tests {
                 Click(Part("btnLocal"));
             };
             Assert.Equal(DialogResult.OK, prompt.ShowDialog());
+            giveUp.Dispose();
             // What Program.GetStartupPath then does with it.
             if (prompt.RememberChoice) settings.UncBehaviour = prompt.Choice;
 
@@ -98,6 +103,7 @@ namespace PelreLia.Tests {
                 next.Show();
                 app.Pump(200);
                 Assert.Equal(new Rectangle(210, 160, 700, 500), next.Bounds);
+                next.Close();
             }
         }
 
