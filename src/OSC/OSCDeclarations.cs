@@ -1,4 +1,4 @@
-// Stand-in, written from its callers: the OSC declarations (Protocol, IOSCType, the packet event
+// Written from its callers: the OSC declarations (Protocol, IOSCType, the packet event
 // delegates and OSCEventArgs) that the first commit uses but does not hold. They live in the
 // parent namespace, so every PelreLia.OSC.* caller finds them without a using line.
 #region

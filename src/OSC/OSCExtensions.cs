@@ -1,4 +1,4 @@
-// Stand-in, written from its callers: the OSC encoding extension methods (AlignedLength,
+// Written from its callers: the OSC encoding extension methods (AlignedLength,
 // GetOSCBytes) that the first commit uses but does not hold. Encodings match what
 // IO/OSCInputStream.cs reads back.
 #region

@@ -1,4 +1,4 @@
-// Stand-in, written from its callers: the project's Logger, which the first commit uses but does
+// Written from its callers: the project's Logger, which the first commit uses but does
 // not hold. Lines go to the log file set through Instance.File (lines logged before that are kept
 // and written then) and to EventLogged subscribers (LogFrm).
 using System;

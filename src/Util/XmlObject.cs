@@ -1,4 +1,4 @@
-// Stand-in, written from its callers: the project's XmlObject, which the first commit uses but
+// Written from its callers: the project's XmlObject, which the first commit uses but
 // does not hold. A base for classes kept as DataContract XML files (WaveFormData, the client
 // permission files in ActionSources).
 using System;

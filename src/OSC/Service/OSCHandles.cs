@@ -1,4 +1,4 @@
-// Stand-in, written from its callers: OSCSenderHandle and OSCListenerHandle, which the first
+// Written from its callers: OSCSenderHandle and OSCListenerHandle, which the first
 // commit's OSCManager returns but does not hold. Each handle holds one reference to a shared
 // endpoint (OSCManager has already counted it through Open) and gives it back once on Close.
 #region

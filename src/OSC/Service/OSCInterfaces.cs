@@ -1,4 +1,4 @@
-// Stand-in, written from its callers: the IOSCSender and IOSCListener interfaces that the first
+// Written from its callers: the IOSCSender and IOSCListener interfaces that the first
 // commit uses but does not hold. OSCManager hands them out; Outputs/OSCClient.cs sends through
 // IOSCSender.
 #region
