@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using PelreLia.App;
+using PelreLia.App.Model;
 using PelreLia.App.Outputs;
 using PelreLia.LTC;
 using PelreLia.OSC;
@@ -78,6 +79,72 @@ namespace PelreLia.Tests {
                 output.Stop();
                 listener.Close();
             }
+        }
+
+        [Fact]
+        public void ParametersAreWrittenAndParsedBack() {
+            var written = (OSCClient)Output.Create(typeof(OSCClient), null);
+            written["host"].Value = "a)b,c";
+            written["port"].IntValue = 9000;
+            written["refresh"].BoolValue = false;
+            // The apply button is not a value; a string carries its length so ')' and ',' survive.
+            string text = written.Write();
+            Assert.DoesNotContain("apply", text);
+            Assert.Contains("host=s5(a)b,c)", text);
+            Assert.Equal(text, Output.Parse(text, null).Write());
+            Assert.StartsWith("(", written.Write(true));
+
+            // Reading stops at the first parameter that does not match; those before it stay.
+            var partial = Output.Parse("OSCClient(port=i(9001),rate=x(5),host=s1(x))", null);
+            Assert.Equal(9001, partial["port"].IntValue);
+            Assert.Equal("127.0.0.1", partial["host"].Value);
+            // A mismatched type is still taken, an unknown id is left out.
+            var mismatched = Output.Parse("OSCClient(port=s4(9002),other=i(1))", null);
+            Assert.Equal(9002, mismatched["port"].IntValue);
+            Assert.Null(mismatched["other"]);
+
+            Assert.Null(Output.Parse("NoSuchOutput(port=i(1))", null));
+            Assert.Null(Output.Parse("OSCClient", null));
+        }
+
+        private class State : IState {
+            public PlayState PlaybackStatus { get; set; }
+            public int PreviousCue { get; set; }
+            public int CurrentTrackNumber => 0;
+        }
+
+        [Fact]
+        public void CueFollowsTheArmedState() {
+            var state = new State { PlaybackStatus = PlayState.Stopped };
+            var output = (OSCClient)Output.Create(typeof(OSCClient), state);
+
+            output.Armed = ArmedState.Disarmed;
+            output.ActiveCue = 5;
+            Assert.Equal(0, output.OutputCue);
+            // Edit forwards any positive cue.
+            output.Armed = ArmedState.Edit;
+            output.ActiveCue = 1;
+            Assert.Equal(1, output.OutputCue);
+            output.ActiveCue = 3;
+            Assert.Equal(3, output.OutputCue);
+
+            // Armed shows 1 until the track plays, then every cue above 1.
+            output.Armed = ArmedState.Armed;
+            Assert.Equal(1, output.OutputCue);
+            state.PlaybackStatus = PlayState.Playing;
+            output.ActiveCue = 6;
+            Assert.Equal(6, output.OutputCue);
+            output.ActiveCue = 1;
+            Assert.Equal(6, output.OutputCue);
+
+            // Latch moves only on from the cue it shows.
+            output.Armed = ArmedState.Lazy;
+            state.PreviousCue = 6;
+            output.ActiveCue = 7;
+            Assert.Equal(7, output.OutputCue);
+            state.PreviousCue = 3;
+            output.ActiveCue = 9;
+            Assert.Equal(7, output.OutputCue);
         }
     }
 }

@@ -176,6 +176,8 @@ namespace PelreLia.Tests {
 
                 Assert.True(app.Pump(2000, () => !Core.Countdown));
                 Assert.False(Core.Mute);
+                Assert.Contains(received.GetConsumingEnumerable(new System.Threading.CancellationTokenSource(3000).Token),
+                    message => message.Address == "/pelrelia/event" && (string)message.Arguments.Single() == "start");
                 Assert.True(app.Pump(1000, () => Core.CurrentFrame > 5 && Core.PlaybackStatus == PlayState.Playing));
                 Show.Press(app, Keys.F7);
             } finally {

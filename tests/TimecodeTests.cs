@@ -35,3 +35,72 @@ namespace PelreLia.Tests {
         }
     }
 }
+
+namespace PelreLia.Tests {
+    using System;
+    using PelreLia.App.Model;
+    using PelreLia.LTC;
+    using Xunit;
+
+    /// <summary>
+    /// When the running program makes LTC, and which time it carries.
+    /// </summary>
+    [Collection("App")]
+    public class TimecodeOutputTests {
+        private readonly AppFixture app;
+
+        public TimecodeOutputTests(AppFixture app) { this.app = app; }
+
+        [Fact]
+        public void OutputModeSourceAndFrameOffsetRules() {
+            var core = app.Core;
+            var provider = core.TimecodeProvider;
+            var (output, source, offset) = (core.TimecodeOutput, provider.Source, App.Config.Settings.Output.Timecode.Offset);
+            Show.UseTracks(app, Show.Tone("timecode-rules", 3));
+            try {
+                provider.Source = TimecodeSource.PlayHead;
+                bool Generating(TimecodeOutput mode) { core.TimecodeOutput = mode; app.Pump(100); return provider.Enabled; }
+                Assert.False(Generating(TimecodeOutput.Disabled));
+                Assert.False(core.AudioDevices.Timecode.Enabled);
+                Assert.False(Generating(TimecodeOutput.WhenPlaying));
+                Assert.True(core.AudioDevices.Timecode.Enabled);
+                Assert.True(Generating(TimecodeOutput.Always));
+                core.TimecodeOutput = (TimecodeOutput)7;
+                Assert.Equal(TimecodeOutput.Disabled, core.TimecodeOutput);
+                // Any other source generates whatever the mode.
+                provider.Source = TimecodeSource.Internal;
+                Assert.True(Generating(TimecodeOutput.Disabled));
+
+                provider.Source = TimecodeSource.Zero;
+                Assert.Equal(0, provider.Timecode.TotalFrames);
+                provider.Source = TimecodeSource.System;
+                Assert.InRange(provider.Timecode.TotalFrames - new Timecode(DateTime.Now - DateTime.Today).TotalFrames, -30, 30);
+                provider.InternalTimecodeSource.Stop();
+                provider.InternalTimecodeSource.Set(1, 2, 3, 4);
+                provider.Source = TimecodeSource.Internal;
+                Assert.Equal(new Timecode(1, 2, 3, 4).TotalFrames, provider.Timecode.TotalFrames);
+
+                // The frame offset counts always, or only while playing.
+                provider.Source = TimecodeSource.PlayHead;
+                core.FrameOffset = 12;
+                App.Config.Settings.Output.Timecode.Offset = TimecodeOutput.WhenPlaying;
+                Assert.Equal(core.OffsetFrame, core.TimecodeFrame);
+                App.Config.Settings.Output.Timecode.Offset = TimecodeOutput.Always;
+                Assert.Equal(core.OffsetFrame + 12, core.TimecodeFrame);
+                App.Config.Settings.Output.Timecode.Offset = TimecodeOutput.WhenPlaying;
+                Assert.False(Generating(TimecodeOutput.WhenPlaying));
+                Show.Edit(app, true);
+                Show.Press(app, System.Windows.Forms.Keys.F6);
+                Assert.True(app.Pump(2000, () => core.PlaybackStatus == PlayState.Playing && provider.Enabled));
+                Assert.Equal(core.OffsetFrame + 12, core.TimecodeFrame);
+            } finally {
+                Show.Press(app, System.Windows.Forms.Keys.F7);
+                Show.Edit(app, false);
+                core.FrameOffset = 0;
+                App.Config.Settings.Output.Timecode.Offset = offset;
+                core.TimecodeOutput = output;
+                provider.Source = source;
+            }
+        }
+    }
+}

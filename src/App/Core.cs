@@ -800,6 +800,7 @@ namespace PelreLia.App
 								// finished.
 								Connection.SendCountdown(-1, 0);
 								MediaPlayer.Mute = false;
+								OutputManager.OnEvent(OutputEvent.Start);
 							}
 						}
 					}

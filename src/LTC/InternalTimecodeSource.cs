@@ -102,9 +102,9 @@ namespace PelreLia.LTC
         internal void Set(short hours, short minutes, short seconds, short frames)
         {
             double millisecondsPerFrame = Timecode.MillisecondsPerFrame;
-            // Frames become milliseconds and are truncated. At 40 ms a frame, frame 12 becomes 480
-            // ms.
-            Set(new TimeSpan(0, hours, minutes, seconds, (int)(millisecondsPerFrame * frames)));
+            // Frames become milliseconds, rounded up so that they read back as the same frame. At
+            // 40 ms a frame, frame 12 becomes 480 ms; at 30 fps, frame 4 becomes 134 ms.
+            Set(new TimeSpan(0, hours, minutes, seconds, (int)Math.Ceiling(millisecondsPerFrame * frames)));
         }
 
         internal void Set(TimeSpan time)
