@@ -127,6 +127,12 @@ namespace PelreLia.Tests {
                 Assert.Equal(Fonts.TimeFonts[fonts.SelectedIndex].Id, Settings.Display.TimeFont);
                 Find<GlyphButton>("chkEnableFileSend", panel).PerformClick();
                 Assert.NotEqual(send, Settings.FileTransfer.EnableSend);
+                // A type button marks the type for new cues, shown inverted.
+                var pyro = panel.Controls.Find("newCueTypeLayout", true).Single().Controls.OfType<Button>().Single(b => b.Text == "P");
+                pyro.PerformClick();
+                Assert.Equal(CueType.Pyro, TimelineEvent.DefaultType);
+                Assert.Equal(panel.ForeColor, pyro.BackColor);
+                pyro.PerformClick();
 
                 // The next start reads them back, and its sections save themselves.
                 var instance = typeof(Settings).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);

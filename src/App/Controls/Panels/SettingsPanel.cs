@@ -83,7 +83,9 @@ namespace PelreLia.App.Controls.Panels{
 					Dock = DockStyle.Fill,
 					FlatStyle = FlatStyle.Flat,
 					Margin = new Padding(0, 0, 3, 0),
-					Padding = new Padding(0),
+					// Mono draws no text when the line is taller than the button's inner area (23 px
+					// buttons at the smallest row scale); a negative padding gives the letter room.
+					Padding = new Padding(-2),
 					Text = cueType.ButtonText(),
 				};
 				newCueTypeLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 32));
@@ -439,10 +441,11 @@ namespace PelreLia.App.Controls.Panels{
 		}
 
 		protected virtual void OnColoursChanged(){
-			// The time-colour label takes its text and colour from the current colours, so it is
-			// refreshed before listeners run.
-			UpdateCheckBoxes();
+			// The time-colour label and the new-cue-type buttons take their colours from this
+			// panel, which the listener (MainFrm.ApplyColours) recolours, so they are refreshed after.
 			ColoursChanged?.Invoke();
+			UpdateCheckBoxes();
+			UpdateCueTypeButtons();
 		}
 
 		protected virtual void OnFontsChanged(){
