@@ -27,6 +27,13 @@ namespace PelreLia.Tests {
         }
 
         [Fact]
+        public void PreRollGoesOutAsTheHourBeforeMidnight() {
+            var preRoll = new Timecode(-30L);
+            Assert.Equal(-1, preRoll.Hours);
+            Assert.Equal((byte[])new Timecode(23, 59, 59, 0), (byte[])preRoll);
+        }
+
+        [Fact]
         public void MergeKeepsRunningValueWithinTolerance() {
             var current = new Timecode(100L) { AutoRun = true };
             Assert.Equal(100, current.Merge(new Timecode(103L) { AutoRun = true }).TotalFrames);
@@ -70,6 +77,7 @@ namespace PelreLia.Tests {
                 // Any other source generates whatever the mode.
                 provider.Source = TimecodeSource.Internal;
                 Assert.True(Generating(TimecodeOutput.Disabled));
+                Assert.True(core.AudioDevices.Timecode.Enabled);
 
                 provider.Source = TimecodeSource.Zero;
                 Assert.Equal(0, provider.Timecode.TotalFrames);

@@ -468,7 +468,7 @@ namespace PelreLia.App
 				{
 					timecodeOutput = TimecodeOutput.Disabled;
 				}
-				AudioDevices.Timecode.Enabled = timecodeOutput != TimecodeOutput.Disabled;
+				AudioDevices.Timecode.Enabled = timecodeOutput != TimecodeOutput.Disabled || Settings.Output.Timecode.Source != default(TimecodeSource);
 				Settings.Output.Timecode.Output = timecodeOutput;
 				Settings.Save();
 			}
@@ -699,6 +699,8 @@ namespace PelreLia.App
 			// Timecode is generated when output is Always, when a non-default timecode source is
 			// set, or when output is WhenPlaying and Playing is true.
 			TimecodeProvider.Enabled = TimecodeOutput == TimecodeOutput.Always || Settings.Output.Timecode.Source != default(TimecodeSource) || (TimecodeOutput == TimecodeOutput.WhenPlaying && Playing);
+			// Such a source bypasses the output switch, so it keeps the device open too.
+			AudioDevices.Timecode.Enabled = TimecodeOutput != TimecodeOutput.Disabled || Settings.Output.Timecode.Source != default(TimecodeSource);
 			// A CurrentFrame of -1 means no player or no remote source. Everything about the
 			// current track is then reset.
 			if (CurrentFrame > -1)

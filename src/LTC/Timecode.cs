@@ -330,8 +330,10 @@ namespace PelreLia.LTC {
             byte secondTens = (byte)(tc.Seconds / SYMBOLS_PER_FRAME);
             byte minuteUnits = (byte)(tc.Minutes % SYMBOLS_PER_FRAME);
             byte minuteTens = (byte)(tc.Minutes / SYMBOLS_PER_FRAME);
-            byte hourUnits = (byte)(tc.Hours % SYMBOLS_PER_FRAME);
-            byte hourTens = (byte)(tc.Hours / SYMBOLS_PER_FRAME);
+            // A negative hour (the countdown pre-roll before 00:00:00:00) goes out as the hour before
+            // midnight, 23, as the timecode panel shows it.
+            byte hourUnits = (byte)((tc.Hours + 24) % 24 % SYMBOLS_PER_FRAME);
+            byte hourTens = (byte)((tc.Hours + 24) % 24 / SYMBOLS_PER_FRAME);
 
             /* USER BITS */
             byte u1flags = (byte)(tc.UserBits[0].ReversedLowNibble() >> 4);

@@ -106,7 +106,7 @@ namespace PelreLia.LxProtocols.ArtNet.Service
             socket?.Send(new ArtTimeCodePacket
             {
                 StreamId = streamId,
-                Hours = (byte)timecode.Hours,
+                Hours = (byte)((timecode.Hours + 24) % 24),
                 Minutes = (byte)timecode.Minutes,
                 Seconds = (byte)timecode.Seconds,
                 Frames = (byte)timecode.Frames,
