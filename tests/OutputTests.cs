@@ -75,6 +75,13 @@ namespace PelreLia.Tests {
                     "/pelrelia/cue 7", "/pelrelia/event start", "/pelrelia/cue 1", "/pelrelia/cue 1",
                     "/pelrelia/time/frames " + (30 * 3723 + 4)
                 }, messages.ToArray());
+
+                // With refresh off, a changed time still goes out, alone.
+                output["refresh"].BoolValue = false;
+                output.Timecode = new Timecode(1, 2, 3, 5);
+                output.OnTick();
+                Assert.True(received.TryTake(out OSCPacket time, 3000));
+                Assert.Equal(30 * 3723 + 5, (int)((OSCBundle)time).Messages.Single().Arguments.Single());
             } finally {
                 output.Stop();
                 listener.Close();

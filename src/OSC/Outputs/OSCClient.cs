@@ -227,8 +227,7 @@ namespace PelreLia.OSC.Outputs
 
         public override void OnTick()
         {
-            // With refresh off, OnTick sends nothing at all, including changed timecode.
-            if (sender == null || !refresh)
+            if (sender == null)
             {
                 return;
             }
@@ -236,8 +235,9 @@ namespace PelreLia.OSC.Outputs
             DateTime now = DateTime.UtcNow;
 
             // lastMessageTime starts at DateTime.MinValue, so the first tick always refreshes.
-            // With rate 1000, the cue is resent about once a second.
-            if ((now - lastMessageTime).TotalMilliseconds >= (int)rate)
+            // With rate 1000, the cue is resent about once a second. With refresh off, only changed
+            // timecode is sent.
+            if (refresh && (now - lastMessageTime).TotalMilliseconds >= (int)rate)
             {
                 lastMessageTime = now;
                 SendCue(outputCue);

@@ -165,6 +165,12 @@ namespace PelreLia.App.Controls.Panels.Output {
         }
 
         void HandleOutputChanged(IOutput output) {
+            // Outputs report their status from their own threads (OSC dispatch); Mono's X11 layer
+            // corrupts its heap when a control is invalidated off the UI thread.
+            if (InvokeRequired) {
+                if (IsHandleCreated) BeginInvoke((Action)Invalidate);
+                return;
+            }
             Invalidate();
         }
 
