@@ -53,27 +53,30 @@ namespace PelreLia.Tests {
             var listener = core.OSCManager.GetListener(Protocol.UDP, 9123);
             listener.OnPacket += (_, e) => received.Add(e.Packet);
 
-            var output = (OSCClient) Output.Parse("OSCClient(port=i(9123),mode=c(both))", core.OutputManager);
+            var state = new State { PlaybackStatus = PlayState.Playing };
+            var output = (OSCClient) Output.Parse("OSCClient(port=i(9123),mode=c(both))", state);
             output.Start(core);
             try {
-                // A new output is Armed: while nothing plays the cue becomes 1, which is sent only
-                // while disarmed or editing.
+                // A new output is Armed and sends each cue of the playing track.
                 output.ActiveCue = 7;
-                // Editing forwards the active cue itself.
-                output.Armed = ArmedState.Edit;
+                output.ActiveCue = 9;
+                // Disarmed it sends no cue, neither a new one nor the refresh; the time still goes.
+                output.Armed = ArmedState.Disarmed;
+                output.ActiveCue = 8;
                 output.Timecode = new Timecode(1, 2, 3, 4);
-                output.OnEvent(OutputEvent.Start);
-                // The first tick refreshes the cue and sends the time (a bundle).
                 output.OnTick();
+                // Editing forwards the active cue itself; Start sends the event, then cue 1.
+                output.Armed = ArmedState.Edit;
+                output.OnEvent(OutputEvent.Start);
 
-                var messages = Enumerable.Range(0, 5).Select(_ => {
+                var messages = Enumerable.Range(0, 6).Select(_ => {
                     Assert.True(received.TryTake(out OSCPacket packet, 3000));
                     var message = packet as OSCMessage ?? ((OSCBundle) packet).Messages.Single();
                     return message.Address + " " + message.Arguments.Single();
                 });
                 Assert.Equal(new[] {
-                    "/pelrelia/cue 7", "/pelrelia/event start", "/pelrelia/cue 1", "/pelrelia/cue 1",
-                    "/pelrelia/time/frames " + (30 * 3723 + 4)
+                    "/pelrelia/cue 7", "/pelrelia/cue 9", "/pelrelia/time/frames " + (30 * 3723 + 4),
+                    "/pelrelia/cue 8", "/pelrelia/event start", "/pelrelia/cue 1"
                 }, messages.ToArray());
 
                 // With refresh off, a changed time still goes out, alone.

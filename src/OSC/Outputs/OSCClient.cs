@@ -271,9 +271,9 @@ namespace PelreLia.OSC.Outputs
                 return;
             }
 
-            // Sends while disarmed or editing. In Lazy mode it sends only when the active cue
+            // Sends while armed or editing. In Lazy mode it sends only when the active cue
             // matches OutputCue.
-            if (Armed == ArmedState.Disarmed || Armed == ArmedState.Edit || (Armed == ArmedState.Lazy && ActiveCue == OutputCue))
+            if (Armed == ArmedState.Armed || Armed == ArmedState.Edit || (Armed == ArmedState.Lazy && ActiveCue == OutputCue))
             {
                 sender?.SendMessage("/pelrelia/cue", outputCue);
             }
