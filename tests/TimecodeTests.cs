@@ -40,6 +40,21 @@ namespace PelreLia.Tests {
             Assert.Equal(96, current.Merge(new Timecode(96L) { AutoRun = true }).TotalFrames);
             Assert.Equal(103, current.Merge(new Timecode(103L)).TotalFrames);
         }
+
+        [Fact]
+        public void RunnerStopsAgainAndAgain() {
+            // Outputs stop their runner on each Apply; on Mono an Interrupt after the Abort
+            // crashed the whole process within a few thousand stops. The runners' ticks read the
+            // settings, which take their data folder once.
+            _ = TestData.Dir;
+            var random = new System.Random(1);
+            for (int i = 0; i < 3000; i++) {
+                var runner = new TimecodeRunner("stop " + i, _ => { });
+                runner.Start();
+                System.Threading.Thread.Sleep(random.Next(3));
+                runner.Stop();
+            }
+        }
     }
 }
 

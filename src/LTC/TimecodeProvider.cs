@@ -262,7 +262,9 @@ namespace PelreLia.LTC {
             running = false;
             try {
                 thread?.Abort();
-                thread?.Interrupt();
+                // Mono: an Interrupt right after Abort can crash the runtime (SIGSEGV in the
+                // aborted thread's Sleep); there Abort alone wakes the thread.
+                if (Type.GetType("Mono.Runtime") == null) thread?.Interrupt();
             } catch { }
             thread = null;
         }

@@ -80,20 +80,26 @@ namespace NAudio.Wave
             {
                 throw new InvalidOperationException("Must call Init first");
             }
-            if (state == PlaybackState.Stopped)
+            // A thread that stopped at the end of the track may still be finishing.
+            Thread finishing = state == PlaybackState.Stopped ? thread : null;
+            if (finishing != null && finishing != Thread.CurrentThread)
             {
-                // A thread that stopped at the end of the track may still be finishing.
-                if (thread != null && thread != Thread.CurrentThread)
-                {
-                    thread.Join();
-                }
-                clock.Reset();
-                thread = new Thread(Run) { Name = "Stand-in audio " + deviceName, IsBackground = true };
-                state = PlaybackState.Playing;
-                thread.Start();
+                finishing.Join();
             }
-            state = PlaybackState.Playing;
-            clock.Start();
+            // PlaybackStopped may be handled on another thread (no SynchronizationContext at
+            // Init), whose Stop must not join a thread not yet started here.
+            lock (clock)
+            {
+                if (state == PlaybackState.Stopped)
+                {
+                    clock.Reset();
+                    thread = new Thread(Run) { Name = "Stand-in audio " + deviceName, IsBackground = true };
+                    state = PlaybackState.Playing;
+                    thread.Start();
+                }
+                state = PlaybackState.Playing;
+                clock.Start();
+            }
         }
 
         public void Pause()
@@ -107,15 +113,20 @@ namespace NAudio.Wave
 
         public void Stop()
         {
-            if (state == PlaybackState.Stopped)
+            Thread playing;
+            lock (clock)
             {
-                return;
+                if (state == PlaybackState.Stopped)
+                {
+                    return;
+                }
+                state = PlaybackState.Stopped;
+                clock.Stop();
+                playing = thread;
             }
-            state = PlaybackState.Stopped;
-            clock.Stop();
-            if (thread != Thread.CurrentThread)
+            if (playing != Thread.CurrentThread)
             {
-                thread.Join();
+                playing.Join();
             }
         }
 
