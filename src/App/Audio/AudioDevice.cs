@@ -151,6 +151,7 @@ namespace PelreLia.App.Audio
             // PlaybackStopped.
             output.PlaybackStopped -= HandlePlaybackStopped;
             output.Stop();
+            output.Dispose();
             output = null;
         }
 
