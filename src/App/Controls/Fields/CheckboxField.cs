@@ -60,6 +60,7 @@ namespace PelreLia.App.Controls.Fields {
 			var iconFont = new Font(Fonts.FontAwesome, Rect.Height * 0.75f, FontStyle.Regular, GraphicsUnit.Pixel);
 			var checkStr = Checked ? "\uF205" : "\uF304";
 			g.DrawString(checkStr, iconFont, Checked ? highlightBrush : brush, boxRect, StringFormats.CENTER_BOX);
+			iconFont.Dispose();
 
 			var textRect = Rect;
 			textRect.X += boxRect.Width;
