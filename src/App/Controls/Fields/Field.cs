@@ -215,12 +215,12 @@ namespace PelreLia.App.Controls.Fields {
 			// alpha.
 			var foreColor = ForeColor.WithAlpha(Enabled ? 255 : 100);
 			var highlightColour = HighlightColour.WithAlpha(Enabled ? 255 : 100);
-			var pen = new Pen(foreColor, 1);
-			var borderPen = new Pen(BorderColour.WithAlpha(Enabled ? 255 : 100), 1);
-			var brush = new SolidBrush(foreColor);
-			var bgBrush = new SolidBrush(BackColor);
-			var highlightBrush = new SolidBrush(highlightColour);
-			Draw(g, pen, borderPen, brush, bgBrush, highlightBrush);
+			using (var pen = new Pen(foreColor, 1))
+			using (var borderPen = new Pen(BorderColour.WithAlpha(Enabled ? 255 : 100), 1))
+			using (var brush = new SolidBrush(foreColor))
+			using (var bgBrush = new SolidBrush(BackColor))
+			using (var highlightBrush = new SolidBrush(highlightColour))
+				Draw(g, pen, borderPen, brush, bgBrush, highlightBrush);
 		}
 
 		protected abstract void Draw(Graphics g, Pen pen, Pen borderPen, Brush brush, Brush bgBrush,
