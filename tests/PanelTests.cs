@@ -7,6 +7,7 @@ using PelreLia.App;
 using PelreLia.App.Audio;
 using PelreLia.App.Config;
 using PelreLia.App.Controls;
+using PelreLia.App.Controls.Fields;
 using PelreLia.App.Controls.Panels;
 using PelreLia.App.Controls.Panels.Output;
 using PelreLia.App.Controls.Panels.Timecode;
@@ -54,6 +55,19 @@ namespace PelreLia.Tests {
                 Assert.Equal(manager.Armed, osc.Armed);
 
                 osc["port"].IntValue = 9124;
+                // More typed at the end of the host and Escape put the host back; the field still draws.
+                var oscPanel = Find<System.Windows.Forms.Panel>("pnlOutputs", panel).Controls.OfType<OutputPanel>()
+                    .Single(p => typeof(OutputPanel).GetField("output", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p) == osc);
+                var fields = (System.Collections.Generic.List<OutputPanel.ParamField>)typeof(OutputPanel).GetField("fields", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oscPanel);
+                var host = (TextField)fields.Single(f => f.Param.Id == "host").Field;
+                Show.Click(app, oscPanel, new System.Drawing.PointF(host.Rect.X + host.Rect.Width / 2, host.Rect.Y + host.Rect.Height / 2));
+                Win32Tests.Xdotool("key End type x");
+                Win32Tests.Xdotool("key Escape");
+                app.Pump(300);
+                Assert.Equal("127.0.0.1", osc["host"].Value);
+                using (var bitmap = new System.Drawing.Bitmap(400, 40))
+                using (var g = System.Drawing.Graphics.FromImage(bitmap))
+                    host.Draw(g, host.Rect);
                 manager.Remove(artNet);
                 Assert.Contains("OSCClient($universe=i(0),protocol=c(udp),host=s9(127.0.0.1),port=i(9124)", Config);
                 Assert.DoesNotContain("ArtNet(", Config);

@@ -208,7 +208,12 @@ namespace PelreLia.App.Controls.Fields
             if (state == ActionState.Cancel || e.KeyCode == Keys.Escape || e.KeyCode == Keys.Return)
             {
                 if (e.KeyCode == Keys.Escape)
+                {
                     text = oldText;
+
+                    if (cursorPos > text.Length)
+                        cursorPos = text.Length;
+                }
 
                 OnSubmit();
                 IsFocused = false;
