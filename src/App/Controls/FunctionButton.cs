@@ -43,7 +43,7 @@ namespace PelreLia.App.Controls
 			var iconWidth = 0f;
 			// A set FunctionKey takes precedence over Icon.
 			var usingFn = FunctionKey != 0;
-			if(usingFn || !string.IsNullOrEmpty(Icon))
+			if(usingFn || (!string.IsNullOrEmpty(Icon) && Fonts.FontAwesome!=null))
 			{
 				var str = usingFn ? FunctionKey.ToString() : Icon;
 				var sizeScale = usingFn ? 0.35f : 0.6f;
