@@ -219,6 +219,8 @@ namespace PelreLia.App.Controls.Panels.Help
 			SizeF cellSize = GridCellSize;
 			SizeF keyboardSize = GridSize;
 
+			if (cellSize.Height <= 0) { return; }
+
 			g.TranslateTransform((ClientSize.Width - keyboardSize.Width) * 0.5f, 0);
 
 			Pen lowlightPen = new Pen(LowlightColour, 1);
