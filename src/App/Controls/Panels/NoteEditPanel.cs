@@ -63,7 +63,7 @@ namespace PelreLia.App.Controls.Panels {
 			if (Cue == null || Cue.Frame != frame)
 				return;
 
-			TextField.UpdateText(Cue.Notes);
+			TextField.UpdateText(notes);
 		}
 	}
 }
