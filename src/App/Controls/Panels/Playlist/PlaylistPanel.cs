@@ -452,6 +452,7 @@ namespace PelreLia.App.Controls.Panels.Playlist
                 // handling still run.
                 if (this.Playlist == null)
                 {
+                    DisposeAll(pen, hPen, brush, hBrush, bgBrush, cueFont);
                     return;
                 }
             }
@@ -510,11 +511,12 @@ namespace PelreLia.App.Controls.Panels.Playlist
             // because the pressed row became selectedIndex on mouse down.
             if (currentMove != null)
             {
-                brush = brush.WithAlpha(200);
-                hBrush = hBrush.WithAlpha(200);
-
-                this.DrawEntry(g, cueFont, bgBrush, pen, brush, hPen, hBrush, moveRect, mousePos, this.selectedIndex,
-                               currentMove, false);
+                using (SolidBrush ghostBrush = brush.WithAlpha(200))
+                using (SolidBrush ghostHBrush = hBrush.WithAlpha(200))
+                {
+                    this.DrawEntry(g, cueFont, bgBrush, pen, ghostBrush, hPen, ghostHBrush, moveRect, mousePos, this.selectedIndex,
+                                   currentMove, false);
+                }
             }
 
             // While dragging, the list auto-scrolls when the pointer is within one row of the top
@@ -542,6 +544,16 @@ namespace PelreLia.App.Controls.Panels.Playlist
                     this.scroller.UpdateScroll(currentY);
                 }
             }
+
+            DisposeAll(pen, hPen, brush, hBrush, bgBrush, cueFont);
+        }
+
+        private static void DisposeAll(params IDisposable[] items)
+        {
+            foreach (IDisposable item in items)
+            {
+                item.Dispose();
+            }
         }
 
         private void DrawEntry(Graphics g, Font cueFont, Brush bgBrush, Pen pen, SolidBrush brush, Pen hPen,
@@ -557,7 +569,14 @@ namespace PelreLia.App.Controls.Panels.Playlist
 
             if (dragging)
             {
-                rowBrush = rowBrush.WithAlpha(64);
+                SolidBrush faded = rowBrush.WithAlpha(64);
+
+                if (rowBrush != textBrush)
+                {
+                    rowBrush.Dispose();
+                }
+
+                rowBrush = faded;
             }
             else if (selected)
             {
@@ -568,6 +587,11 @@ namespace PelreLia.App.Controls.Panels.Playlist
             }
 
             g.DrawString(entry.Name, cueFont, rowBrush, rect, StringFormats.LEFT_BOX);
+
+            if (rowBrush != textBrush)
+            {
+                rowBrush.Dispose();
+            }
 
             if (rowIndex == this.actionIndex)
             {
@@ -601,6 +625,8 @@ namespace PelreLia.App.Controls.Panels.Playlist
 
                     actionRect.Offset(-rect.Height, 0);
                 }
+
+                updateFont.Dispose();
             }
         }
 
