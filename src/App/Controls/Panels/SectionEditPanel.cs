@@ -439,7 +439,7 @@ namespace PelreLia.App.Controls.Panels
 
             base.OnCompleted(originalText, text);
 
-            SectionCompleted?.Invoke(this, new EventArgs(cue, Section, originalText, cue?.Notes));
+            SectionCompleted?.Invoke(this, new EventArgs(cue, Section, originalText, text));
         }
 
         #endregion
