@@ -386,6 +386,11 @@ namespace PelreLia.App.Controls.Panels.Timeline {
 
 			buttons.AddRange(CueTypeButtons.DrawButtons(g, nextCuePen, nextCueBrush, darkBrush, p, buttonsRect, cue, CueType, buttonsRect.Height * (hasDetail ? 1 : 2), buttonFont));
 
+			cueFont.Dispose();
+			timeFont.Dispose();
+			notesFont.Dispose();
+			buttonFont.Dispose();
+
 			return cueDiff < 2;
 		}
 
