@@ -173,6 +173,7 @@ namespace PelreLia.App.Controls.Panels.Timeline {
 
             var rect = layout.ProgressBarSections;
             g.FillRectangle(veryDarkBrush, rect);
+            if (Timeline == null) return;
             Section.Range current = null;
             foreach (Section.Range section in Timeline.Sections) {
                 // The section holding the current frame is drawn last so its highlighted outline
