@@ -145,7 +145,11 @@ namespace PelreLia.App.Controls
     public bool TopTextOnly
     {
       get => topTextOnly;
-      set => dirty |= topTextOnly != (topTextOnly = value);
+      set
+      {
+        dirty       |= topTextOnly != (topTextOnly = value);
+        fontChanged |= dirty;
+      }
     }
 
     public string Segments
@@ -255,6 +259,9 @@ namespace PelreLia.App.Controls
       // Non-short-circuit OR; force rebuilds the bitmap and the fonts for the current size.
       if (buffer == null | force)
         OnResize(EventArgs.Empty);
+
+      if (buffer == null)
+        return;
 
       if (fontChanged | force)
         UpdateFontSize();
