@@ -164,7 +164,7 @@ namespace PelreLia.App
 		public bool LocalEditing
 		{
 			get => Editor.Editing;
-			set => Editor.Editing = false;
+			set => Editor.Editing = value;
 		}
 
 		public bool RemoteEditing
