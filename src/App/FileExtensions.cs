@@ -66,7 +66,7 @@ namespace PelreLia.App
         {
             // The enforced prefix prevents a mass of temp files if someone selects their desktop as a folder.
             // Just one extra file will appear and will be deleted by the folder cleanup.
-            return Convert.ToBase64String(BitConverter.GetBytes(file.LastWriteTimeUtc.Ticks)).Replace('=', '-') + file.Name.Replace(' ', '-').Replace('.', '-') + extension;
+            return Convert.ToBase64String(BitConverter.GetBytes(file.LastWriteTimeUtc.Ticks)).Replace('=', '-').Replace('/', '_') + file.Name.Replace(' ', '-').Replace('.', '-') + extension;
         }
 
         public static bool FullNameEquals(this DirectoryInfo dir, DirectoryInfo other)
