@@ -74,9 +74,11 @@ namespace PelreLia.App
 					// (http://stackoverflow.com/questions/8661277/addmemoryfont-vs-addfontmemresourceex#comment-15456124)
 					var fontData = (byte[]) fontObj;
 					var pinnedArray = GCHandle.Alloc(fontData, GCHandleType.Pinned);
+					var added = false;
 					try {
 						var pointer = Marshal.UnsafeAddrOfPinnedArrayElement(fontData, 0);
 						internalFonts.AddMemoryFont(pointer, fontData.Length); // Aargh... can't specify name
+						added = true;
 
 						// Note that the original font manifest's Family.Name property returns the
 						// wrong name because the private font collection doesn't know anything
@@ -93,10 +95,11 @@ namespace PelreLia.App
 						throw new System.Exception("Could not allocate duplicate font family for resource: " + resourceName);
 					} catch (System.Exception ex) {
 						Logger.Error("FONTS: Error loading font", ex);
+						fonts[resourceName] = null;
 					} finally {
-						// Freed in finally so the array is unpinned whether loading succeeds or
-						// fails.
-						pinnedArray.Free();
+						// Once added to the collection the array must stay pinned while the font is
+						// in use; it is only unpinned if it was never added.
+						if (!added) pinnedArray.Free();
 					}
 				}
 			}
