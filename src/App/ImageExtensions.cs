@@ -21,10 +21,9 @@ namespace PelreLia.App
         {
             // Null in gives null out for both conversions.
             if (data == null) return null;
-            using (var ms = new MemoryStream(data))
-            {
-                return Image.FromStream(ms);
-            }
+            // The stream must stay open for the lifetime of the image.
+            var ms = new MemoryStream(data);
+            return Image.FromStream(ms);
         }
     }
 }
