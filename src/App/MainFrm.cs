@@ -1808,7 +1808,7 @@ namespace PelreLia.App
 
         protected override void WndProc(ref Message m)
         {
-            int code = m.WParam.ToInt32();
+            int code = unchecked((int) m.WParam.ToInt64());
             // The click point in LParam is turned into screen coordinates and passed to the core
             // before the base handler runs. This happens only when the message and the WParam code
             // match the listed values.
