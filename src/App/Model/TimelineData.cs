@@ -124,6 +124,7 @@ namespace PelreLia.App.Model
 						});
 					return;
 				}
+				return;
 			}
 			// otherwise, copy data from the remote cache (if it exists)
 			else if (cached?.Exists ?? false)
