@@ -200,10 +200,10 @@ namespace PelreLia.App.Model {
 
 				if(m.Success) {
 					int cue = m.Groups["cue"].Success ? int.Parse(m.Groups["number"].Value) : 0;
-					int frame = StrToFrames(m.Groups["timestamp"].Value, sourceFrameRate, sourceTotalFrames, timelineFrameRate, timelineTotalFrames) + frameZero;
+					int frame = StrToFrames(m.Groups["timestamp"].Value, sourceFrameRate, sourceTotalFrames, timelineFrameRate, timelineTotalFrames);
 					string notes = m.Groups["notes"].Value.Trim();
 
-					if(frame > -1) {
+					if(frame > -1 && (frame += frameZero) > -1) {
 						CueType type = m.Groups["type"].Value.ToCueType(CueType.Generic | CueType.Intel | CueType.Sound | CueType.Vision | CueType.Pyro | CueType.Floor);
 						return new TimelineEvent(frame, cue, type, notes, section);
 					}
