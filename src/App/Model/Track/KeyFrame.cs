@@ -87,8 +87,9 @@ namespace PelreLia.App.Model.Track {
 			Type = other.Type;
 			Value = other.Value;
 			Pulse = other.Pulse;
+			KeyFrameAttribute flags = this.dirtyFlags;
 			EndTransaction();
-			return this.dirtyFlags;
+			return flags;
 		}
 		public KeyFrameAttribute Modify(int frame, KeyFrameType type = KeyFrameType.Hold, int value = 0, int pulse = 0) {
 			BeginTransaction();
@@ -96,8 +97,9 @@ namespace PelreLia.App.Model.Track {
 			Type = type;
 			Value = value;
 			Pulse = pulse;
+			KeyFrameAttribute flags = this.dirtyFlags;
 			EndTransaction();
-			return this.dirtyFlags;
+			return flags;
 		}
 
 		public int GetValue(int frame, KeyFrame next, int pedestal) {
