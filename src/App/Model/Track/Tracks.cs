@@ -96,7 +96,7 @@ namespace PelreLia.App.Model.Track
 				}
 				else
 				{
-					tracks.Add(new Track(entry.Key).FromString(entry.Value));
+					AddTrack(new Track(entry.Key).FromString(entry.Value));
 				}
 			}
 
