@@ -102,16 +102,22 @@ namespace PelreLia.App.Net.File {
         }
 
         void Read () {
-            using (var stream = File.OpenRead ()) {
-                for (var i = 0; i < Chunks; i++) {
-                    data[i] = new byte[chunkSize];
+            try {
+                using (var stream = File.OpenRead ()) {
+                    for (var i = 0; i < Chunks; i++) {
+                        data[i] = new byte[chunkSize];
 
-                    if (stream.Read (data[i], 0, chunkSize) < chunkSize) {
-                        if (i < Chunks - 1)
-                            throw new IOException ($"Could not read entire file: {File.FullName} Expected {Chunks} chunks but found {i}");
-                        break;
+                        if (stream.Read (data[i], 0, chunkSize) < chunkSize) {
+                            if (i < Chunks - 1)
+                                throw new IOException ($"Could not read entire file: {File.FullName} Expected {Chunks} chunks but found {i}");
+                            break;
+                        }
                     }
                 }
+            } catch (Exception e) {
+                Logger.Error ("FILETRANSFER: Read", e);
+                ioThread = null;
+                return;
             }
 
             Hash = GetSha1Hash ();
@@ -137,9 +143,9 @@ namespace PelreLia.App.Net.File {
                     string hash = File.GetSha1Hash ();
                     if (hash == Hash && File.LastWriteTimeUtc == LastWriteTimeUtc) {
                         Logger.Warn ("FILETRANSFER: Not saving {0} because received file details match", File);
+                        committed = true;
                         return;
                     }
-                    File.Delete ();
                 }
 
                 Logger.Info ("FILETRANSFER: Saving {0} because received file hash matches", File);
@@ -147,13 +153,15 @@ namespace PelreLia.App.Net.File {
                 //To destination via temp file
                 FileInfo temp = new FileInfo (File.FullName + ".xfer");
 
-                using (var destination = temp.OpenWrite ()) {
+                using (var destination = temp.Create ()) {
                     using (var source = ToStream ()) {
                         source.CopyTo (destination, chunkSize);
                     }
                 }
 
                 Logger.Info ("FILETRANSFER: Renaming {0} to {1}", temp, File);
+                if (File.Exists)
+                    File.Delete ();
                 temp.MoveTo (File.FullName);
 
                 //Set the last write time on our copy
