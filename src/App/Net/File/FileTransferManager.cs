@@ -340,32 +340,34 @@ namespace PelreLia.App.Net.File {
 			if (file == null || !file.Exists) {
 				return null;
 			}
-			if (!outgoing.ContainsKey(file.Name)) {
-				if (outgoing.Count >= MAX_CONCURRENT_TRANSFERS) {
-					// is there an oldest transfer with respect to updated-time? remove it from outgoing
-					// but don't remove the current file transfer, ever
-					FileTransfer oldTransfer = null;
-					foreach (FileTransfer ft in outgoing.Values) {
-						if (ft != StreamingTransfer
-							&& (oldTransfer == null
-							|| ft.LastUpdate < oldTransfer.LastUpdate)) {
-							oldTransfer = ft;
+			lock (outgoing) {
+				if (!outgoing.ContainsKey(file.Name)) {
+					if (outgoing.Count >= MAX_CONCURRENT_TRANSFERS) {
+						// is there an oldest transfer with respect to updated-time? remove it from outgoing
+						// but don't remove the current file transfer, ever
+						FileTransfer oldTransfer = null;
+						foreach (FileTransfer ft in outgoing.Values) {
+							if (ft != StreamingTransfer
+								&& (oldTransfer == null
+								|| ft.LastUpdate < oldTransfer.LastUpdate)) {
+								oldTransfer = ft;
+							}
+						}
+
+						if (oldTransfer != null) {
+							Logger.Debug("FILETRANSFER: Removing oldest transfer {0}", oldTransfer);
+							oldTransfer.Stop();
+							OnTransferStopped(oldTransfer);
+							outgoing.Remove(oldTransfer.File.Name);
 						}
 					}
 
-					if (oldTransfer != null) {
-						Logger.Debug("FILETRANSFER: Removing oldest transfer {0}", oldTransfer);
-						oldTransfer.Stop();
-						OnTransferStopped(oldTransfer);
-						outgoing.Remove(oldTransfer.File.Name);
-					}
+					outgoing[file.Name] = new FileTransfer(file);
+					OnTransferStarted(outgoing[file.Name]);
+					Logger.Info("FILETRANSFER: Sending file {0}", file);
 				}
-
-				outgoing[file.Name] = new FileTransfer(file);
-				OnTransferStarted(outgoing[file.Name]);
-				Logger.Info("FILETRANSFER: Sending file {0}", file);
+				return outgoing[file.Name];
 			}
-			return outgoing[file.Name];
 		}
 
 		/// <summary>
