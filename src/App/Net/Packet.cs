@@ -250,6 +250,9 @@ namespace PelreLia.App.Net
 
                         Type packetType = registry[packetId];
 
+                        if (segmentLength > buffer.Length - PREAMBLE_BYTES)
+                            return null;
+
                         // Attempt to build the packet from the provided data
                         if (segments == 1)
                         {
@@ -266,8 +269,10 @@ namespace PelreLia.App.Net
                         else
                         {
                             // Segmented packet
+                            if (segments == 0 || segmentIndex >= segments)
+                                return null;
                             Packet packet = GetIncomingPacket (remoteIpEndPoint, packetIndex, packetType, segments);
-                            if (packet.receivedSegments[segmentIndex])
+                            if (packet.receivedSegments.Length != segments || packet.receivedSegments[segmentIndex])
                             {
                                 ReleaseIncomingPacket (remoteIpEndPoint, packetIndex);
                                 if (segmentIndex > 0)
@@ -387,7 +392,7 @@ namespace PelreLia.App.Net
         {
             int length = ReadInt ();
 
-            if (length < -1)
+            if (length < -1 || length > Length - Position)
                 throw new PacketException ("Invalid blob length in packet");
             return length < 0 ? null : Read (length);
         }
@@ -404,6 +409,9 @@ namespace PelreLia.App.Net
 
             if (numArgs < 0)
                 return null; // No args
+
+            if (numArgs > Length - Position)
+                throw new PacketException ("Invalid argument count in packet");
 
             object[] result = new object[numArgs];
 
@@ -428,7 +436,18 @@ namespace PelreLia.App.Net
                         result[i] = ReadDateTime ();
                         break;
                     case 'E':
-                        result[i] = Enum.Parse (Type.GetType (ReadString ()), ReadString ());
+                        string enumTypeName = ReadString ();
+                        Type enumType = enumTypeName == null ? null : Type.GetType (enumTypeName);
+                        if (enumType == null || !enumType.IsEnum)
+                            throw new PacketException ("Unsupported enum type at offset " + i + " in packet args");
+                        try
+                        {
+                            result[i] = Enum.Parse (enumType, ReadString ());
+                        }
+                        catch (ArgumentException)
+                        {
+                            throw new PacketException ("Invalid enum value at offset " + i + " in packet args");
+                        }
                         break;
                     case 'Z':
                         Type serialisableType = Type.GetType (ReadString ());
