@@ -50,9 +50,10 @@ namespace PelreLia.App.Net.Packets {
 			Length = stream.ReadInt();
 			Chunk = stream.ReadInt();
 			int csum = stream.ReadInt();
-			Data = new byte[stream.ReadInt()];
+			int size = stream.ReadInt();
+			Data = new byte[size < 0 || size > stream.Length - stream.Position ? 0 : size];
 			int read = stream.Read(Data, 0, Data.Length);
-			Valid = read == Data.Length && csum == Data.CheckSum();
+			Valid = read == size && csum == Data.CheckSum();
 		}
 	}
 }
