@@ -77,6 +77,16 @@ namespace PelreLia.Tests {
                 if (panel.Visible != shown) app.Run("ToggleOutputsPanel");
             }
             Assert.DoesNotContain("OSCClient(", Config);
+
+            // A saved entry that no longer parses is left out; the outputs after it still load.
+            var saved = Settings.Output.Outputs;
+            Settings.Output.Outputs = new System.Collections.Specialized.StringCollection { "NoSuchOutput(port=i(1))", "ArtNet(streamId=i(7))" };
+            try {
+                var loaded = (Output)new OutputManager(app.Core).Outputs.Single();
+                Assert.Equal(7, loaded["streamId"].IntValue);
+            } finally {
+                Settings.Output.Outputs = saved;
+            }
         }
 
         [Fact]

@@ -345,7 +345,7 @@ namespace PelreLia.App.Outputs {
         }
 
         /// <summary>
-        /// Loading stops at the first entry that fails to parse, so later entries are not loaded.
+        /// An entry that fails to parse is skipped, and later entries are still loaded.
         /// The next Save rewrites the collection from the loaded outputs only. Entries over the
         /// instance limit are discarded with a warning.
         /// </summary>
@@ -356,7 +356,7 @@ namespace PelreLia.App.Outputs {
             foreach (string outputConfig in outputConfigs) {
                 Output output = Output.Parse(outputConfig, this);
                 if (output == null) {
-                    break;
+                    continue;
                 }
                 Logger.Debug("OUTPUT: Loading output {0} with {1}", output.DisplayName.ToUpperInvariant(), output.Write(true));
                 if (!Accept(output)) {
