@@ -19,7 +19,15 @@ namespace PelreLia.App.Player
 		public Playlist    Playlist { get; }
 		public WaveFormat  WaveFormat => reader.WaveFormat;
 
-		public void Dispose() { }
+		public void Dispose()
+		{
+			Playlist.Changed        -= HandlePlaylistChanged;
+			Playlist.CurrentChanged -= HandleTrackChanged;
+			Device.PlaybackStopped  -= HandlePlaybackStopped;
+			reader?.Dispose();
+			reader  = null;
+			channel = null;
+		}
 
 		public string Name => "Media Player";
 		public bool Available => true;
