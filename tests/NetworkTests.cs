@@ -10,6 +10,7 @@ using PelreLia.App.Model;
 using PelreLia.App.Net;
 using PelreLia.App.Net.File;
 using PelreLia.App.Net.Packets;
+using PelreLia.App.Player;
 using Xunit;
 
 namespace PelreLia.Tests {
@@ -76,11 +77,13 @@ namespace PelreLia.Tests {
         [Fact]
         public void ClientJoinsMirrorsTimeAndTimelineAndTimesOut() {
             int frame = 450;
+            string list = "#EXTM3U\n#EXTINF:1,a\n/show/a.wav\n#EXTINF:1,b\n/show/b.wav\n";
             var timeline = new Timeline(30, 9000, new TimelineEvent(90, 7, CueType.Pyro, "bang", null));
             Action serve = () => peer.Send(
                 new FilePacket(Server, "song.wav", Stamp, false),
                 new TimePacket(Server, frame, 9000, Settings.FramerateK, false),
-                new TimelinePacket(Server, Stamp, timeline.ToString()));
+                new TimelinePacket(Server, Stamp, timeline.ToString()),
+                new PlaylistPacket(Server, list, 0, false));
             app.Run("SelectSource", Server);
             try {
                 JoinPacket join = peer.Await<JoinPacket>(p => p.HostName == Host && p.ServerName == Server, serve);
@@ -94,6 +97,20 @@ namespace PelreLia.Tests {
                 timeline.AddNewCue(300, 8, CueType.Sound);
                 frame = 600;
                 Assert.True(peer.Pump(() => app.Core.CurrentFrame == 600 && app.Core.Timeline.Count == 2, serve));
+
+                // The same tracks in another order are shown: the mirrored playlist reports a change.
+                Playlist mirrored = app.Core.Playlists[Server];
+                Assert.Equal(new[] { "a", "b" }, mirrored.Select(e => e.Name));
+                int changes = 0;
+                Action<Playlist> changed = p => changes++;
+                mirrored.Changed += changed;
+                list = "#EXTM3U\n#EXTINF:1,b\n/show/b.wav\n#EXTINF:1,a\n/show/a.wav\n";
+                try {
+                    Assert.True(peer.Pump(() => changes > 0, serve));
+                } finally {
+                    mirrored.Changed -= changed;
+                }
+                Assert.Equal(new[] { "b", "a" }, mirrored.Select(e => e.Name));
 
                 // A silent server times the client out, which loses its permissions.
                 Assert.True(peer.Pump(() => app.Core.ClientPermissions == Permissions.None));

@@ -292,6 +292,7 @@ namespace PelreLia.App.Player {
         public void Receive(PlaylistPacket packet) {
             var oldCount = Count;
             var oldPos = RawPosition;
+            var oldData = ToString();
 
             FromString(packet.PlaylistData);
             // Assigned to the field, which bypasses CurrentChanged and the saved settings.
@@ -300,9 +301,9 @@ namespace PelreLia.App.Player {
             else
                 current = null;
 
-            // Replacing the entries with the same count and index raises nothing. Editable is set
+            // Changed is raised when the count, index or contents differ. Editable is set
             // after handlers run.
-            if (oldCount != Count || oldPos != RawPosition) OnChanged();
+            if (oldCount != Count || oldPos != RawPosition || oldData != ToString()) OnChanged();
             Editable = packet.Editable;
         }
 
