@@ -15,6 +15,14 @@ namespace PelreLia.Tests {
             Assert.Equal("01:02:03:29", timecode.ToString());
             Assert.Equal(30 * 3723 + 29, timecode.TotalFrames);
             Assert.Equal(new Timecode(1, 2, 3, 29).TotalFrames, timecode.TotalFrames);
+            // At 29.97 fps the last frame of a second is 29, as Advance counts.
+            int framerateK = Timecode.FramerateK;
+            Timecode.FramerateK = 29970;
+            try {
+                Assert.Equal("00:00:01:29", new Timecode(59L).ToString());
+            } finally {
+                Timecode.FramerateK = framerateK;
+            }
         }
 
         [Fact]

@@ -164,9 +164,9 @@ namespace PelreLia.LTC {
             Seconds = (short)secsLeft;
             Frames = (short)Math.Floor(framesLeft);
 
-            while (Frames >= MaxFrame) {
+            while (Frames >= FramesPerSecond) {
                 Seconds++;
-                Frames--;
+                Frames -= (short)MaxFrame;
             }
 
             UserBits = ParseUserBits(userBits);
