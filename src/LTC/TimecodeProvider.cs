@@ -177,9 +177,9 @@ namespace PelreLia.LTC {
             }
 
             var workingTimecode = Timecode;
-            // When disabled this is ten silent samples, so Enabled is checked again every ten
-            // samples.
-            samples = Enabled ? (float[])workingTimecode : new float[10];
+            // When disabled this is one frame's length of silence, so Enabled is checked again
+            // every frame.
+            samples = Enabled ? (float[])workingTimecode : new float[((float[])workingTimecode).Length];
 
             // The frame just rendered is the current value, and the source then moves to the next
             // one.
