@@ -69,6 +69,8 @@ namespace PelreLia.LxProtocols.ArtNet.Outputs
         public override void Stop()
         {
             timecode.Stop();
+            address = null;
+            Status = "Offline";
             if (socket != null)
             {
                 socket.Release();
