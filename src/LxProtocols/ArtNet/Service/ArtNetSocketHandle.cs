@@ -51,6 +51,7 @@ namespace PelreLia.LxProtocols.ArtNet.Service
                 catch (Exception e)
                 {
                     Logger.Error("ARTNET: Error opening socket", e);
+                    socket = null;
                 }
             }
         }
