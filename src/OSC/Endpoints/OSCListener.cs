@@ -253,6 +253,9 @@ namespace PelreLia.OSC.Endpoints
 				{
 					if (!stream.DataAvailable)
 					{
+						// Readable with nothing to read means the sender has closed its end.
+						if (client.Client.Poll(0, SelectMode.SelectRead) && !stream.DataAvailable)
+							break;
 						Thread.Sleep(1);
 						continue;
 					}
