@@ -79,11 +79,21 @@ namespace PelreLia.OSC.Service
         /// call build a fresh endpoint instead of reusing a closed one.
         /// </summary>
         private void HandleSenderClosed(object sender, System.EventArgs e) {
-            senders.Remove(((OSCEndpoint) sender).Key);
+            lock (stateLock) {
+                string key = ((OSCEndpoint) sender).Key;
+                if (senders.TryGetValue(key, out var current) && ReferenceEquals(current, sender)) {
+                    senders.Remove(key);
+                }
+            }
         }
 
         private void HandleListenerClosed(object sender, System.EventArgs e) {
-            listeners.Remove(((OSCEndpoint) sender).Key);
+            lock (stateLock) {
+                string key = ((OSCEndpoint) sender).Key;
+                if (listeners.TryGetValue(key, out var current) && ReferenceEquals(current, sender)) {
+                    listeners.Remove(key);
+                }
+            }
         }
 
         internal void Close(OSCEndpoint endpoint) {
