@@ -67,7 +67,7 @@ namespace PelreLia.OSC.Types
 			}
 			// A byte array is equal when its first four bytes match port, status, data1 and data2
 			// in that order.
-			if (obj.GetType() == typeof(byte[]))
+			if (obj != null && obj.GetType() == typeof(byte[]))
 			{
 				return this.Equals(new MIDI((byte[])obj));
 			}
