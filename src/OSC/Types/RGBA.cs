@@ -66,7 +66,7 @@ namespace PelreLia.OSC.Types
 			}
 			// A byte array is equal when its first four elements match r, g, b and a in that
 			// order.
-			if (obj.GetType() == typeof (byte[]))
+			if (obj != null && obj.GetType() == typeof (byte[]))
 			{
 				var rgba = (byte[]) obj;
 				return (this.r == rgba[0] && this.g == rgba[1]
