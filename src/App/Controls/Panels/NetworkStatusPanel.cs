@@ -100,21 +100,21 @@ namespace PelreLia.App.Controls.Panels
             Color goodColor = hsv.WithApproximateHue(120, 30).GetColor();
             Color badColor = hsv.WithApproximateHue(0, 30).GetColor();
 
-            Brush brDownload = new SolidBrush(goodColor);
-            Brush brUpload = new SolidBrush(badColor);
-            Pen penDownload = new Pen(goodColor, 1.0f);
-            Pen penUpload = new Pen(badColor, 1.0f);
+            Brush goodBrush = new SolidBrush(goodColor);
+            Brush badBrush = new SolidBrush(badColor);
+            Pen goodPen = new Pen(goodColor, 1.0f);
+            Pen badPen = new Pen(badColor, 1.0f);
 
             // The lock is held for the whole drawing pass. Otherwise a transfer starting or
             // stopping mid-paint would change the list while foreach walks it, and the enumerator
             // would throw.
             lock (transfers)
-                DrawTransfers(e.Graphics, pen, penDownload, penUpload, textBrush, brDownload, brUpload);
+                DrawTransfers(e.Graphics, pen, goodPen, badPen, textBrush, goodBrush, badBrush);
 
-            DrawStats(e.Graphics, clientBrush, pen, penDownload, penUpload, textBrush, brDownload, brUpload);
+            DrawStats(e.Graphics, clientBrush, pen, goodPen, badPen, textBrush, goodBrush, badBrush);
         }
 
-        private void DrawStats(Graphics g, Brush bgBrush, Pen pen, Pen penUpload, Pen penDownload, Brush brush, Brush brUpload, Brush brDownload)
+        private void DrawStats(Graphics g, Brush bgBrush, Pen pen, Pen goodPen, Pen badPen, Brush brush, Brush goodBrush, Brush badBrush)
         {
             SolidBrush hlBrush = new SolidBrush(HighlightColour);
             // The statistics box is pinned 104 px high at the bottom, with a 4 px margin.
@@ -139,8 +139,8 @@ namespace PelreLia.App.Controls.Panels
             // received and 10 dropped gives 1.00%.
             float packetLoss = totalPackets > 0 ? (float)packetsDropped / totalPackets * 100.0f : 100.0f;
 
-            DrawBar(g, brush, brUpload, ref fileRect, "Packets received: " + packetsReceived.ToString() + "/sec", packetsReceived);
-            DrawBar(g, brush, brDownload, ref fileRect, "Packets lost: " + packetsDropped.ToString() + "/sec", packetsDropped);
+            DrawBar(g, brush, goodBrush, ref fileRect, "Packets received: " + packetsReceived.ToString() + "/sec", packetsReceived);
+            DrawBar(g, brush, badBrush, ref fileRect, "Packets lost: " + packetsDropped.ToString() + "/sec", packetsDropped);
             // The loss percentage is multiplied by 10, so 100% reaches STAT_BAR_MAX and fills the
             // bar; 1% gives 10 of 1000.
             DrawBar(g, brush, brush, ref fileRect, "Packet loss: " + packetLoss.ToString("F2") + "%", (uint)(packetLoss * 10));
@@ -159,7 +159,7 @@ namespace PelreLia.App.Controls.Panels
             textRect.Offset(0, 27);
         }
 
-        private void DrawTransfers(Graphics g, Pen pen, Pen penUpload, Pen penDownload, Brush brush, Brush brUpload, Brush brDownload)
+        private void DrawTransfers(Graphics g, Pen pen, Pen goodPen, Pen badPen, Brush brush, Brush goodBrush, Brush badBrush)
         {
             Color chunksColor = ForeColor.WithAlpha(127);
             Brush brChunks = new SolidBrush(chunksColor);
@@ -173,7 +173,7 @@ namespace PelreLia.App.Controls.Panels
                 float percentage = (float)transfer.Progress / transfer.Chunks;
                 int iPercentage = (int)(percentage * 100);
                 bool isStreaming = transfer == FileTransferManager.StreamingTransfer;
-                Brush brNow = transfer.Sending ? brUpload : brDownload;
+                Brush brNow = transfer.Sending ? goodBrush : badBrush;
                 string infoText = transfer.Info;
 
                 g.DrawRectangle(pen, rect);
@@ -219,7 +219,7 @@ namespace PelreLia.App.Controls.Panels
             }
         }
 
-        void DrawChunks(Graphics g, Brush brChunks, RectangleF chunksRect, FileTransfer transfer)
+        void DrawChunks(Graphics g, Brush fillBrush, RectangleF chunksRect, FileTransfer transfer)
         {
             int numChunks = transfer.Chunks;
             float chunkWidth = chunksRect.Width / numChunks;
@@ -242,7 +242,7 @@ namespace PelreLia.App.Controls.Panels
                 else if (count >= 0)
                 {
                     RectangleF cRect = new RectangleF(chunksRect.X + count * chunkWidth, chunksRect.Y, (i - count) * chunkWidth, chunksRect.Height);
-                    g.FillRectangle(brChunks, cRect);
+                    g.FillRectangle(fillBrush, cRect);
                     count = -1;
                 }
             }
@@ -251,7 +251,7 @@ namespace PelreLia.App.Controls.Panels
             if (count >= 0)
             {
                 RectangleF cRect = new RectangleF(chunksRect.X + count * chunkWidth, chunksRect.Y, (numChunks - count) * chunkWidth, chunksRect.Height);
-                g.FillRectangle(brChunks, cRect);
+                g.FillRectangle(fillBrush, cRect);
             }
         }
 
