@@ -64,14 +64,14 @@ namespace PelreLia.App.Controls.Panels.Timeline {
             float frames = DisplayFrames * 0.5f;
             float width = progressArea.Width - MARKER_WIDTH;
             float pixelsPerFrame = width / TotalFrames;
-            float framesPerPixel = progressArea.Width / TotalFrames;
+            float barPixelsPerFrame = progressArea.Width / TotalFrames;
             // For example, an 800 px bar has 792 usable px, so frame 500 of 1000 puts the marker
             // at X + 396.
             float markerPosition = progressArea.X + width * progressTime;
             // The visible window is centred on the marker's middle (+4 is half of MARKER_WIDTH).
             // It spans half of DisplayFrames on each side and is clamped to the bar.
-            float displayStart = Math.Max(markerPosition + 04 - frames * pixelsPerFrame, progressArea.X);
-            float displayEnd = Math.Min(markerPosition + 04 + frames * pixelsPerFrame, progressArea.Right);
+            float displayStart = Math.Max(markerPosition + 4 - frames * pixelsPerFrame, progressArea.X);
+            float displayEnd = Math.Min(markerPosition + 4 + frames * pixelsPerFrame, progressArea.Right);
 
             var cueStroke = new Pen(HighlightColour);
             var cueStrokeBackground = new Pen(Color.FromArgb(100, HighlightColour));
@@ -97,12 +97,12 @@ namespace PelreLia.App.Controls.Panels.Timeline {
 
             // A live selection drag is drawn in preference to the stored selection.
             if ((drag.Target == TimelinePanelTarget.ProgressBar || drag.Target == TimelinePanelTarget.TimelineBar) && drag.IsDragging) {
-                float start = progressArea.X + (drag.Start * framesPerPixel);
-                float end = progressArea.X + (drag.End * framesPerPixel);
+                float start = progressArea.X + (drag.Start * barPixelsPerFrame);
+                float end = progressArea.X + (drag.End * barPixelsPerFrame);
                 g.FillRectangle(highlightBrush, start, progressArea.Y + 3, end - start, progressArea.Height - 6);
             } else if (selection.IsValid) {
-                float start = progressArea.X + (selection.Start * framesPerPixel);
-                float end = progressArea.X + (selection.End * framesPerPixel);
+                float start = progressArea.X + (selection.Start * barPixelsPerFrame);
+                float end = progressArea.X + (selection.End * barPixelsPerFrame);
                 g.FillRectangle(highlightBrush, start, progressArea.Y + 3, end - start, progressArea.Height - 6);
             }
 
@@ -143,8 +143,8 @@ namespace PelreLia.App.Controls.Panels.Timeline {
                     g.DrawLine(usedCuePen, position, progressArea.Y, position, progressArea.Bottom);
 
                     // The nub square is 6% of the bar height on each side.
-                    RectangleF rectt = new RectangleF(position - progressArea.Height * 0.025f, progressArea.Bottom, progressArea.Height * 0.06f, progressArea.Height * 0.06f);
-                    g.FillRectangle(usedCueBrush, rectt);
+                    RectangleF nubRect = new RectangleF(position - progressArea.Height * 0.025f, progressArea.Bottom, progressArea.Height * 0.06f, progressArea.Height * 0.06f);
+                    g.FillRectangle(usedCueBrush, nubRect);
 
                     if (timelineEvent.HasCue) {
                         var cueText = timelineEvent.Cue.ToString(CultureInfo.InvariantCulture);
@@ -201,8 +201,8 @@ namespace PelreLia.App.Controls.Panels.Timeline {
             // A square colour swatch is drawn only when the section is more than twice as wide as
             // it is tall.
             if (section.HasColours && rect.Width > rect.Height * 2) {
-                var thele = new RectangleF(rect.X + 1, rect.Y, rect.Height - 2, rect.Height);
-                AbstractTimelinePanel.DrawColours(g, usedPen, thele, section.Colours);
+                var swatchRect = new RectangleF(rect.X + 1, rect.Y, rect.Height - 2, rect.Height);
+                AbstractTimelinePanel.DrawColours(g, usedPen, swatchRect, section.Colours);
             }
 
             g.DrawRectangle(usedPen, rect);
@@ -263,8 +263,8 @@ namespace PelreLia.App.Controls.Panels.Timeline {
             if (layout.ProgressBarArea.Contains(clickedPos) || dragTarget == TimelinePanelTarget.ProgressBar && layout.ProgressBarBar.ContainsX(clickedPos.X)) {
                 // This scale uses the full bar width. For example, 3000 frames over 600 px gives
                 // 5, so a point 120 px past the bar's start maps to frame 600.
-                var pixelsPerFrame = TotalFrames / layout.ProgressBarBar.Width;
-                int frame = (int)((clickedPos.X - layout.ProgressBarBar.X) * pixelsPerFrame);
+                var framesPerPixel = TotalFrames / layout.ProgressBarBar.Width;
+                int frame = (int)((clickedPos.X - layout.ProgressBarBar.X) * framesPerPixel);
                 // Strips are tested in the order above, below, then sections. Anything else in the
                 // area is the bar.
                 var target = aboveBar.Contains(clickedPos) ? TimelinePanelTarget.ProgressBarCues :
