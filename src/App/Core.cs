@@ -244,10 +244,10 @@ namespace PelreLia.App
 				// full countdown length. For example, 10 s at 25 fps gives CountdownFrames 250, so
 				// frame 0 shows as -250. During a countdown the shift is the frames still left, so
 				// the value climbs towards 0.
-				bool flag = PlaybackStatus != PlayState.Playing && !Editing && CurrentFrame >= 0 && CurrentFrame < 2;
+				bool idleAtStart = PlaybackStatus != PlayState.Playing && !Editing && CurrentFrame >= 0 && CurrentFrame < 2;
 				if (!Countdown)
 				{
-					if (!flag)
+					if (!idleAtStart)
 					{
 						return CurrentFrame;
 					}
@@ -280,11 +280,11 @@ namespace PelreLia.App
 				{
 					return 0;
 				}
-				bool flag = Settings.Output.Timecode.Offset == TimecodeOutput.WhenPlaying && PlaybackStatus == PlayState.Playing;
+				bool offsetWhilePlaying = Settings.Output.Timecode.Offset == TimecodeOutput.WhenPlaying && PlaybackStatus == PlayState.Playing;
 				// FrameOffset applies on every tick with Always, only while playing with
 				// WhenPlaying, and never otherwise.
-				int num = ((Settings.Output.Timecode.Offset == TimecodeOutput.Always) ? FrameOffset : (flag ? FrameOffset : 0));
-				return OffsetFrame + num;
+				int frameOffset = ((Settings.Output.Timecode.Offset == TimecodeOutput.Always) ? FrameOffset : (offsetWhilePlaying ? FrameOffset : 0));
+				return OffsetFrame + frameOffset;
 			}
 		}
 
@@ -404,10 +404,10 @@ namespace PelreLia.App
 				{
 					OnMutedChanged(remoteMute);
 				}
-				ushort num = (ushort)Math.Abs(value);
-				if (remoteVolume != num)
+				ushort volume = (ushort)Math.Abs(value);
+				if (remoteVolume != volume)
 				{
-					OnVolumeChanged(remoteVolume = num);
+					OnVolumeChanged(remoteVolume = volume);
 				}
 			}
 		}
@@ -706,7 +706,7 @@ namespace PelreLia.App
 			if (CurrentFrame > -1)
 			{
 				Connected = true;
-				int num = TimecodeFrame;
+				int timecodeFrame = TimecodeFrame;
 				int overrunSeconds = Settings.Output.Timecode.OverrunSeconds;
 				if (Overrun)
 				{
@@ -721,10 +721,10 @@ namespace PelreLia.App
 						// the integer frame rate. For example, last frame 1000 and 0.4 s elapsed
 						// at 25 fps gives 1010. Once OverrunSeconds have passed, the overrun is
 						// cancelled and timecode follows the playhead again.
-						num = lastTimecodeFrame + (int)(timeSpan.TotalSeconds * (double)Framerate);
+						timecodeFrame = lastTimecodeFrame + (int)(timeSpan.TotalSeconds * (double)Framerate);
 					}
 				}
-				PlayHeadTimecode = new Timecode(num, Path.GetFileNameWithoutExtension(currentFileName))
+				PlayHeadTimecode = new Timecode(timecodeFrame, Path.GetFileNameWithoutExtension(currentFileName))
 				{
 					AutoRun = Playing
 				};
@@ -732,7 +732,7 @@ namespace PelreLia.App
 				// zero. An OverrunSeconds of 0 therefore never lets Overrun become true.
 				if (CurrentFrame > 0 && overrunSeconds > 0)
 				{
-					lastTimecodeFrame = num;
+					lastTimecodeFrame = timecodeFrame;
 					lastGoodTimecodeTime = DateTime.UtcNow;
 				}
 			}
@@ -759,7 +759,7 @@ namespace PelreLia.App
 		/// </summary>
 		private void TickLocal()
 		{
-			bool flag = false;
+			bool playerAvailable = false;
 			lock (stateLock)
 			{
 				remoteShutdown = false;
@@ -768,7 +768,7 @@ namespace PelreLia.App
 			{
 				if (MediaPlayer.Available)
 				{
-					flag = true;
+					playerAvailable = true;
 					FileInfo file = MediaPlayer.File;
 					if (file?.FullName != currentFileName)
 					{
@@ -788,10 +788,10 @@ namespace PelreLia.App
 							// Frames left come from the time remaining; for example, 2 s at 40 ms
 							// per frame gives 50.
 							MediaPlayer.PositionMS = 0;
-							int num = (int)((countdownTime - DateTime.UtcNow).TotalMilliseconds / MsPerFrame);
-							if (num > 0)
+							int framesLeft = (int)((countdownTime - DateTime.UtcNow).TotalMilliseconds / MsPerFrame);
+							if (framesLeft > 0)
 							{
-								CountdownFrame = num;
+								CountdownFrame = framesLeft;
 								Connection.SendCountdown(CountdownFrame, (byte)CountdownSeconds);
 							}
 							else
@@ -823,9 +823,9 @@ namespace PelreLia.App
 			}
 			catch
 			{
-				flag = false;
+				playerAvailable = false;
 			}
-			if (!flag)
+			if (!playerAvailable)
 			{
 				CancelOverrun();
 				CurrentFrame = -1;
@@ -928,8 +928,8 @@ namespace PelreLia.App
 						// Between time packets a playing remote is extrapolated. For example, last
 						// frame 500 plus 0.2 s at 25 fps gives 505, rounded down.
 						TimeSpan timeSpan = DateTime.UtcNow - lastPacketTime;
-						double num = timeSpan.TotalSeconds * (double)Framerate;
-						CurrentFrame = lastPacket.GetCurrentFrame(FramerateK) + (int)Math.Floor(num);
+						double elapsedFrames = timeSpan.TotalSeconds * (double)Framerate;
+						CurrentFrame = lastPacket.GetCurrentFrame(FramerateK) + (int)Math.Floor(elapsedFrames);
 					}
 				}
 				else if (CountdownFrame > -1)
