@@ -77,10 +77,10 @@ namespace PelreLia.App.Controls.Panels {
 
 			// Two enum values are left out, and the icons sit two per column. With 8 values there
 			// are 6 icons in 3 columns, and with 9 there are 4 columns.
-			int rows = ((values.Length - 2) / 2) + ((values.Length - 2) % 2);
+			int columns = ((values.Length - 2) / 2) + ((values.Length - 2) % 2);
 			float rowHeight = ClientSize.Height * 0.5f;
 			// Cells stay square unless the width is too narrow for every column.
-			float columnWidth = Math.Min(rowHeight, ClientSize.Width / (float) rows);
+			float columnWidth = Math.Min(rowHeight, ClientSize.Width / (float) columns);
 
 			var font = new Font(Fonts.FontAwesome, (rowHeight * 0.6f), FontStyle.Regular, GraphicsUnit.Pixel);
 			var brush = new SolidBrush(HighlightColour);
@@ -91,7 +91,7 @@ namespace PelreLia.App.Controls.Panels {
 
 			// Bits run from 0b100000 down to 1, top row then bottom row, filling columns right to
 			// left. At most six flags are drawn.
-			for (int ci = rows - 1, mask = 0b100000; ci >= 0 && mask > 0; ci--)
+			for (int ci = columns - 1, mask = 0b100000; ci >= 0 && mask > 0; ci--)
 				for (int ri = 0; ri < 2 && mask > 0; mask >>= 1, ri++) {
 					// Full lights every icon.
 					bool on = (perms & (Permissions) mask) != 0 || perms.HasFlag(Permissions.Full);
