@@ -332,9 +332,9 @@ namespace PelreLia.App.Model.Track
 			bool dirty = false;
 			string[] split = str.Split(';');
 			var kfs = new Dictionary<int, KeyFrame>(split.Length);
-			foreach (string String in split)
+			foreach (string part in split)
 			{
-				var kf = KeyFrame.FromString(String);
+				var kf = KeyFrame.FromString(part);
 				if (kf == null)
                 {
 					continue;

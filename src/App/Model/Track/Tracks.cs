@@ -68,18 +68,18 @@ namespace PelreLia.App.Model.Track
 			// during the load.
 			suppressEvents = true;
 			IDictionary<string, string> trks = new Dictionary<string, string>();
-            foreach (string Line in str.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string line in str.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                int firstIdx = Line.IndexOf('(');
-                int secondIdx = Line.IndexOf(')');
-                int epsIdx = Line.IndexOf('=');
+                int firstIdx = line.IndexOf('(');
+                int secondIdx = line.IndexOf(')');
+                int equalsIdx = line.IndexOf('=');
                 // A line must start with '(', have a non-empty id, and have '=' right after ')'.
                 // In "(A)=..." ')' is at 2, so the id is "A".
-                if (firstIdx != 0 || secondIdx < 2 || epsIdx != secondIdx + 1)
+                if (firstIdx != 0 || secondIdx < 2 || equalsIdx != secondIdx + 1)
                 {
                     continue;
                 }
-                trks[Line.Substring(firstIdx + 1, secondIdx - 1)] = Line.Substring(epsIdx + 1);
+                trks[line.Substring(firstIdx + 1, secondIdx - 1)] = line.Substring(equalsIdx + 1);
             }
 
 			// Tracks absent from the text are removed.
