@@ -172,7 +172,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
             // Any source other than None forces output on, even with the switch set to Never.
             OutputEnabled = outputEnabled || playbackSource;
 
-            var grph = e.Graphics;
+            var g = e.Graphics;
 
             var grid = GridCellSize; // 60 * 20
             // The smaller cell side sets both corner radius and font size, so text fits either
@@ -192,165 +192,165 @@ namespace PelreLia.App.Controls.Panels.Timecode
             var rHdTime = Rectangles.PlayHeadTime.ToGrid(grid);
             var rHdState = Rectangles.PlayHeadState.ToGrid(grid);
 
-            var ryp = new Pen(ForeColor, 1);
-            var ryb = new SolidBrush(ForeColor);
+            var normalPen = new Pen(ForeColor, 1);
+            var normalBrush = new SolidBrush(ForeColor);
 
-            var pyp = new Pen(HighlightColour, 1);
-            var pyb = new SolidBrush(HighlightColour);
+            var highlightPen = new Pen(HighlightColour, 1);
+            var highlightBrush = new SolidBrush(HighlightColour);
 
-            var rTbp = new Pen(ForeColor, 2);
+            var hoverPen = new Pen(ForeColor, 2);
 
             // A selected source takes the highlight pen; otherwise a hovered box gets a 2 pixel
             // outline as a click hint.
             var pInternal = Source == TimecodeSource.Internal
-                ? pyp
+                ? highlightPen
                 : (rInternal.Contains(mouse)
-                    ? rTbp
-                    : ryp);
+                    ? hoverPen
+                    : normalPen);
 
             var bInternal = source == TimecodeSource.Internal
-                ? pyb
-                : ryb;
+                ? highlightBrush
+                : normalBrush;
 
             var pSystem = Source == TimecodeSource.System
-                ? pyp
+                ? highlightPen
                 : (rSystem.Contains(mouse)
-                    ? rTbp
-                    : ryp);
+                    ? hoverPen
+                    : normalPen);
 
             var bSystem = source == TimecodeSource.System
-                ? pyb
-                : ryb;
+                ? highlightBrush
+                : normalBrush;
 
             // The offset path is highlighted only when no source is selected.
             var pOffset = source == TimecodeSource.PlayHead
-                ? pyp
-                : ryp;
+                ? highlightPen
+                : normalPen;
 
             var bOffset = source == TimecodeSource.PlayHead
-                ? pyb
-                : ryb;
+                ? highlightBrush
+                : normalBrush;
 
             // Hover emphasis on the media player box applies only while some source is selected.
             var pPlayhead = playbackSource && rPlayhead.Contains(mouse)
-                ? rTbp
+                ? hoverPen
                 : pOffset;
 
             var bPlayhead = source == TimecodeSource.PlayHead
-                ? pyb
-                : ryb;
+                ? highlightBrush
+                : normalBrush;
 
             var pOutput = OutputEnabled
                 ? pOffset
-                : ryp;
+                : normalPen;
 
             var bOutput = OutputEnabled
                 ? bOffset
-                : ryb;
+                : normalBrush;
 
             var pWhenPlaying = Playing
-                ? pyp
-                : ryp;
+                ? highlightPen
+                : normalPen;
 
             var bWhenPlaying = Playing
-                ? pyb
-                : ryb;
+                ? highlightBrush
+                : normalBrush;
 
             var pLive = OutputEnabled
-                ? pyp
-                : ryp;
+                ? highlightPen
+                : normalPen;
 
             var bLive = OutputEnabled
-                ? pyb
-                : ryb;
+                ? highlightBrush
+                : normalBrush;
 
             // The output device lights only when the device is active and output is enabled.
             var pAes = OutputDevice.Active
                 ? pLive
-                : ryp;
+                : normalPen;
 
             var bAes = OutputDevice.Active
                 ? bLive
-                : ryb;
+                : normalBrush;
 
             var pBypass = playbackSource
-                ? pyp
-                : ryp;
+                ? highlightPen
+                : normalPen;
 
             // Hovering thickens the switch outline, in the highlight colour when the switch
             // setting enables output.
             var pSwitch = rSwitch.Contains(mouse)
                 ? (outputEnabled
                     ? new Pen(HighlightColour, 2)
-                    : rTbp
+                    : hoverPen
                 )
                 : (outputEnabled
                     ? pLive
-                    : ryp
+                    : normalPen
                 );
 
             var bSwitch = outputEnabled
                 ? bLive
-                : ryb;
+                : normalBrush;
 
             // Boxes first, then connectors, then arrowheads and text, so later items paint over
             // earlier ones.
-            grph.DrawRoundedRectangle(pInternal, rInternal, cell);
-            grph.DrawRoundedRectangle(pSystem, rSystem, cell);
-            grph.DrawRoundedRectangle(pPlayhead, rPlayhead, cell);
-            grph.DrawRoundedRectangle(pyp, rGenerator, cell);
-            grph.DrawRoundedRectangle(pSwitch, rSwitch, cell);
-            grph.DrawRoundedRectangle(pAes, rOutput, cell);
-            grph.DrawRoundedRectangle(pOffset, rOffset, cell);
+            g.DrawRoundedRectangle(pInternal, rInternal, cell);
+            g.DrawRoundedRectangle(pSystem, rSystem, cell);
+            g.DrawRoundedRectangle(pPlayhead, rPlayhead, cell);
+            g.DrawRoundedRectangle(highlightPen, rGenerator, cell);
+            g.DrawRoundedRectangle(pSwitch, rSwitch, cell);
+            g.DrawRoundedRectangle(pAes, rOutput, cell);
+            g.DrawRoundedRectangle(pOffset, rOffset, cell);
 
             // These three segments route around the switch from generator to output and light
             // whenever a source is selected.
-            grph.DrawRoundedRectangle(pBypass, Lines.ByPassInput.ToGrid(grid), cell, Sides.Right | Sides.Bottom);
-            grph.DrawRoundedRectangle(pBypass, Lines.ByPassLoop.ToGrid(grid), cell, Sides.Left | Sides.Top | Sides.Right);
-            grph.DrawRoundedRectangle(pBypass, Lines.ByPassOutput.ToGrid(grid), cell, Sides.Left | Sides.Bottom);
+            g.DrawRoundedRectangle(pBypass, Lines.ByPassInput.ToGrid(grid), cell, Sides.Right | Sides.Bottom);
+            g.DrawRoundedRectangle(pBypass, Lines.ByPassLoop.ToGrid(grid), cell, Sides.Left | Sides.Top | Sides.Right);
+            g.DrawRoundedRectangle(pBypass, Lines.ByPassOutput.ToGrid(grid), cell, Sides.Left | Sides.Bottom);
 
-            grph.DrawLine(pInternal, Lines.InternalToGenerator.ToGrid(grid));
-            grph.DrawLine(pSystem, Lines.SystemToGenerator.ToGrid(grid));
-            grph.DrawLine(pyp, Lines.GeneratorToSwitch.ToGrid(grid));
-            grph.DrawLine(pSwitch, Lines.SwitchToOutput.ToGrid(grid));
-            grph.DrawLine(pOffset, Lines.OffsetToGenerator.ToGrid(grid));
-            grph.DrawRoundedRectangle(pOffset, Lines.PlayHeadToOffset.ToGrid(grid), 0, Sides.Right | Sides.Bottom);
-            grph.DrawLine(pOutput, Lines.OffsetToSelector1.ToGrid(grid));
-            grph.DrawRoundedRectangle(pOutput, Lines.OffsetToSelector2.ToGrid(grid), cell, Sides.Left | Sides.Top | Sides.Right);
-            grph.DrawLine(pOutput, Lines.OffsetToSelector3.ToGrid(grid));
-            grph.DrawRoundedRectangle(pWhenPlaying, Lines.PlayHeadToSwitch.ToGrid(grid), cell, Sides.Right | Sides.Bottom);
+            g.DrawLine(pInternal, Lines.InternalToGenerator.ToGrid(grid));
+            g.DrawLine(pSystem, Lines.SystemToGenerator.ToGrid(grid));
+            g.DrawLine(highlightPen, Lines.GeneratorToSwitch.ToGrid(grid));
+            g.DrawLine(pSwitch, Lines.SwitchToOutput.ToGrid(grid));
+            g.DrawLine(pOffset, Lines.OffsetToGenerator.ToGrid(grid));
+            g.DrawRoundedRectangle(pOffset, Lines.PlayHeadToOffset.ToGrid(grid), 0, Sides.Right | Sides.Bottom);
+            g.DrawLine(pOutput, Lines.OffsetToSelector1.ToGrid(grid));
+            g.DrawRoundedRectangle(pOutput, Lines.OffsetToSelector2.ToGrid(grid), cell, Sides.Left | Sides.Top | Sides.Right);
+            g.DrawLine(pOutput, Lines.OffsetToSelector3.ToGrid(grid));
+            g.DrawRoundedRectangle(pWhenPlaying, Lines.PlayHeadToSwitch.ToGrid(grid), cell, Sides.Right | Sides.Bottom);
 
             // The media player's path to the selector appears only when the offset mode is
             // WhenPlaying.
             if (TimecodeOffset == TimecodeOutput.WhenPlaying)
             {
-                grph.DrawLine(pWhenPlaying, Lines.PlayHeadToSelector.ToGrid(grid));
-                grph.DrawArrowHead(bWhenPlaying, Arrows.PlayHeadToSelector.ToGrid(grid), Sides.Right);
+                g.DrawLine(pWhenPlaying, Lines.PlayHeadToSelector.ToGrid(grid));
+                g.DrawArrowHead(bWhenPlaying, Arrows.PlayHeadToSelector.ToGrid(grid), Sides.Right);
             }
 
-            grph.DrawArrowHead(bInternal, Arrows.InternalToGenerator.ToGrid(grid), Sides.Right);
-            grph.DrawArrowHead(bSystem, Arrows.SystemToGenerator.ToGrid(grid), Sides.Right);
-            grph.DrawArrowHead(pyb, Arrows.GeneratorToSwitch.ToGrid(grid), Sides.Right);
-            grph.DrawArrowHead(bAes, Arrows.SwitchToOutput.ToGrid(grid), Sides.Right);
-            grph.DrawArrowHead(bWhenPlaying, Arrows.PlayHeadToSwitch.ToGrid(grid), Sides.Top);
-            grph.DrawArrowHead(bOffset, Arrows.PlayHeadToOffset.ToGrid(grid), Sides.Top);
-            grph.DrawArrowHead(bOffset, Arrows.OffsetToGenerator.ToGrid(grid), Sides.Top);
-            grph.DrawArrowHead(bOutput, Arrows.OffsetToSelector.ToGrid(grid), Sides.Left);
+            g.DrawArrowHead(bInternal, Arrows.InternalToGenerator.ToGrid(grid), Sides.Right);
+            g.DrawArrowHead(bSystem, Arrows.SystemToGenerator.ToGrid(grid), Sides.Right);
+            g.DrawArrowHead(highlightBrush, Arrows.GeneratorToSwitch.ToGrid(grid), Sides.Right);
+            g.DrawArrowHead(bAes, Arrows.SwitchToOutput.ToGrid(grid), Sides.Right);
+            g.DrawArrowHead(bWhenPlaying, Arrows.PlayHeadToSwitch.ToGrid(grid), Sides.Top);
+            g.DrawArrowHead(bOffset, Arrows.PlayHeadToOffset.ToGrid(grid), Sides.Top);
+            g.DrawArrowHead(bOffset, Arrows.OffsetToGenerator.ToGrid(grid), Sides.Top);
+            g.DrawArrowHead(bOutput, Arrows.OffsetToSelector.ToGrid(grid), Sides.Left);
 
-            grph.DrawString(" Internal", font, bInternal, rInternal, StringFormats.LEFT_BOX);
-            grph.DrawString(" System", font, bSystem, rSystem, StringFormats.LEFT_BOX);
-            grph.DrawString(" " + MediaPlayerName, font, bPlayhead, rHdSource, StringFormats.LEFT_BOX);
-            grph.DrawString("Timecode\nGenerator", font, pyb, rGenerator, StringFormats.CENTER_BOX);
-            grph.DrawString(TimecodeOutput.ShortName(), font, bSwitch, rSwitch, StringFormats.CENTER_BOX);
-            grph.DrawString(OutputDevice.Type, font, bAes, rOutput, StringFormats.CENTER_BOX);
+            g.DrawString(" Internal", font, bInternal, rInternal, StringFormats.LEFT_BOX);
+            g.DrawString(" System", font, bSystem, rSystem, StringFormats.LEFT_BOX);
+            g.DrawString(" " + MediaPlayerName, font, bPlayhead, rHdSource, StringFormats.LEFT_BOX);
+            g.DrawString("Timecode\nGenerator", font, highlightBrush, rGenerator, StringFormats.CENTER_BOX);
+            g.DrawString(TimecodeOutput.ShortName(), font, bSwitch, rSwitch, StringFormats.CENTER_BOX);
+            g.DrawString(OutputDevice.Type, font, bAes, rOutput, StringFormats.CENTER_BOX);
 
             // RectangleF is a struct, so nudging this copy one pixel right leaves
             // Rectangles.Offset untouched.
             rOffset.X += 1;
-            grph.DrawString(TimecodeOffset.BlendIcon(), font, bPlayhead, rOffset, StringFormats.CENTER_BOX);
+            g.DrawString(TimecodeOffset.BlendIcon(), font, bPlayhead, rOffset, StringFormats.CENTER_BOX);
 
-            grph.DrawString("00:00", font, bPlayhead, rHdTime, StringFormats.RIGHT_BOX);
-            grph.DrawString(Overrun ? "OVER" : "Run", font, bWhenPlaying, rHdState, StringFormats.RIGHT_BOX);
+            g.DrawString("00:00", font, bPlayhead, rHdTime, StringFormats.RIGHT_BOX);
+            g.DrawString(Overrun ? "OVER" : "Run", font, bWhenPlaying, rHdState, StringFormats.RIGHT_BOX);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
