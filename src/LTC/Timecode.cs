@@ -361,8 +361,8 @@ namespace PelreLia.LTC {
             // 27) when the count is odd. This must stay the last change to the bytes.
             bool odd = false;
             for (int i = 0; i < bits.Length; i++)
-                for (int j2 = 128; j2 > 0; j2 >>= 1)
-                    odd ^= (bits[i] & j2) != 0;
+                for (int bitIndex = 128; bitIndex > 0; bitIndex >>= 1)
+                    odd ^= (bits[i] & bitIndex) != 0;
             if (odd)
                 bits[3] = bits[3].With(true.AsFlag(4));
 
@@ -375,19 +375,19 @@ namespace PelreLia.LTC {
         /// </summary>
         public static explicit operator float[](Timecode tc) {
             byte[] asBits = (byte[])tc;
-            float[] samples = new float[((asBits.Length * samplesPerBit) * 8) + samplePaddingPerFrame];
+            float[] samples = new float[((asBits.Length * samplesPerBit) * BITS_PER_SYMBOL) + samplePaddingPerFrame];
             // Carries the signal level from bit to bit.
-            bool needle = true;
+            bool levelHigh = true;
             int cursor = 0;
             for (int byteIndex = 0; byteIndex < asBits.Length; byteIndex++) {
                 for (int bitIndex = 128; bitIndex > 0; bitIndex >>= 1) {
-                    AppendSamples(samples, (asBits[byteIndex] & bitIndex) != 0, samplesPerBit, MaxAmplitude, ref needle, ref cursor);
+                    AppendSamples(samples, (asBits[byteIndex] & bitIndex) != 0, samplesPerBit, MaxAmplitude, ref levelHigh, ref cursor);
                 }
             }
             return samples;
         }
 
-        static void AppendSamples(float[] samples, bool value, int sampleCount, float max, ref bool needle, ref int cursor) {
+        static void AppendSamples(float[] samples, bool value, int sampleCount, float max, ref bool levelHigh, ref int cursor) {
             // Edge shaping, shown at Roundness 0.5. A zero bit rises over its first 12.5% and
             // falls over its last 12.5%. Each half of a one bit does the same over its first and
             // last 25%. Between the edges the sample holds full height.
@@ -402,14 +402,14 @@ namespace PelreLia.LTC {
 
             // Biphase mark: the level flips at the start of every bit, and a one flips again
             // halfway.
-            needle = !needle;
+            levelHigh = !levelHigh;
             int length = value ? sampleCount / 2 : sampleCount;
             for (int i = 0, j = 0; i < sampleCount; ++i) {
                 if (value && i == sampleCount / 2) {
-                    needle = !needle;
+                    levelHigh = !levelHigh;
                     j = 0;
                 }
-                samples[cursor] = needle ? 1.0f : -1.0f;
+                samples[cursor] = levelHigh ? 1.0f : -1.0f;
                 double position = j / (double)length;
                 double rampPosition = Math.Min(position < flat ? position * multiplier : position >= negativeFlat ? (position * multiplier) - ((negativeFlat - flat) * multiplier) : 0.5, 999.0);
                 float height = (float)((peak * max) + Math.Sin(Math.PI * Math.Min(rampPosition, 1.0)) * max * inversePeak);

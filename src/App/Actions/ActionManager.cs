@@ -120,16 +120,16 @@ namespace PelreLia.App.Actions {
             public void Invoke(IActionSource source, object[] actionArgs) {
                 var argCount = attribute.Args.Length;
                 var args = new object[argCount];
-                var inputArgst = 0;
+                var nextInputArg = 0;
                 for (var index = 0; index < argCount; index++) {
                     var arg = attribute.Args[index];
                     if (arg is ActionParameter val) {
                         if (val == ActionParameter.Source) {
                             // Pass the source
                             arg = source;
-                        } else if (actionArgs != null && inputArgst < actionArgs.Length) {
+                        } else if (actionArgs != null && nextInputArg < actionArgs.Length) {
                             // Take the next input by position, regardless of type
-                            arg = actionArgs[inputArgst++];
+                            arg = actionArgs[nextInputArg++];
                         } else if (val == ActionParameter.Required) {
                             throw new ArgumentException($"Missing action parameter for {this} parameter {Method.GetParameters()[index].Name}");
                         }

@@ -20,7 +20,7 @@ namespace PelreLia.App.Net {
         private uint packetsDropped;
         private uint packetsSent;
 
-        private bool eden = true;
+        private bool awaitingFirstPacket = true;
 
         public uint PacketsReceived {
             get {
@@ -50,12 +50,12 @@ namespace PelreLia.App.Net {
         /// Only the next received packet resets the baseline; sent samples are kept.
         /// </summary>
         public void Reset() {
-            eden = true;
+            awaitingFirstPacket = true;
         }
 
         public void OnReceivePacket(Packet packet) {
-            if (eden) {
-                eden = false;
+            if (awaitingFirstPacket) {
+                awaitingFirstPacket = false;
                 lastPacketIndex = packet.PacketIndex;
                 MathExtensions.Zero(goodSamples);
                 goodSamples[goodPos] = 1;
