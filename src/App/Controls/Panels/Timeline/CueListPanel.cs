@@ -295,7 +295,7 @@ namespace PelreLia.App.Controls.Panels.Timeline {
 		private bool DrawCue(Graphics g, Pen bgPen, Brush bgBrush, Pen lightPen, Brush lightBrush, Pen darkPen, Brush darkBrush, Pen activePen, Brush activeBrush, float baseRowHeight, float timeStringWidth, RectangleF rect, TimelineEvent cue, TimelineEvent previousCue) {
 			var hasDetail = cue.HasDetail;
 
-			var unitHeight = rect.Height / ((float)baseRowHeight / 2);
+			var unitHeight = rect.Height / (baseRowHeight / 2);
 			var unitWidth = rect.Height * 0.9f;
 			var cueFont = new Font(Font.FontFamily, unitWidth * 0.5f, FontStyle.Bold, GraphicsUnit.Pixel);
 			var timeFont = new Font(Fonts.Digital, unitWidth, GraphicsUnit.Pixel);
@@ -447,19 +447,19 @@ namespace PelreLia.App.Controls.Panels.Timeline {
 					continue;
 				}
 
-				var cueType2 = cueTypes[i];
+				var buttonType = cueTypes[i];
 
 				var buttonString = cueTypes[i].ButtonText();
 
 				// With a cue, the button is filled when the cue has that type. Without one, only
 				// the selected type is filled.
-				var p = cue?.IsType(cueType2) ?? cueType2 == cueType;
+				var filled = cue?.IsType(buttonType) ?? buttonType == cueType;
 
 				var buttonRect = new RectangleF(offsetx, rectAll.Bottom - size, size, size);
 
 				// highlight if it's needed
-				g.DrawOrFillRectangle(pen, brush, buttonRect, p);
-				g.DrawString(buttonString, buttonFont, p ? inverseBrush : brush, buttonRect, StringFormats.CENTER_BOX);
+				g.DrawOrFillRectangle(pen, brush, buttonRect, filled);
+				g.DrawString(buttonString, buttonFont, filled ? inverseBrush : brush, buttonRect, StringFormats.CENTER_BOX);
 
 				// make the clickable rect
 				buttons[i] = new CueTypeButton(cue, cueTypes[i], buttonRect);
