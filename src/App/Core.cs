@@ -869,7 +869,7 @@ namespace PelreLia.App
 			FileTransferManager.SendUpdates();
 			// Waveforms for the whole playlist are regenerated in the background at most once
 			// every 60 s.
-			if ((DateTime.UtcNow - lastWaveFormBackgroundUpdate).TotalSeconds > 60.0)
+			if ((DateTime.UtcNow - lastWaveFormBackgroundUpdate).TotalSeconds > UPDATE_WAVEFORMS_EVERY_SECS)
 			{
 				lastWaveFormBackgroundUpdate = DateTime.UtcNow;
 				foreach (PlaylistEntry item in MediaPlayer.Playlist)
@@ -1671,8 +1671,8 @@ namespace PelreLia.App
 			MediaPlayer.PositionMS = (int)Math.Round((double)frame * (1000.0 / (double)Framerate));
 		}
 
-		[Action("SeekBy-1s", Keys.Left, new object[] { -1000 }, Mode = Mode.Edit, Permissions = Permissions.Shuttle)]
-		[Action("SeekBy+1s", Keys.Right, new object[] { 1000 }, Mode = Mode.Edit, Permissions = Permissions.Shuttle)]
+		[Action("SeekBy-1s", Keys.Left, new object[] { -ARROW_SEEK_TIME_MS }, Mode = Mode.Edit, Permissions = Permissions.Shuttle)]
+		[Action("SeekBy+1s", Keys.Right, new object[] { ARROW_SEEK_TIME_MS }, Mode = Mode.Edit, Permissions = Permissions.Shuttle)]
 		[HelpText(Category.Shuttle, Keys.Left, "Moves the playhead back exactly one second")]
 		[HelpText(Category.Shuttle, Keys.Right, "Moves the playhead forward exactly one second")]
 		public void SeekByTime(int milliseconds)
