@@ -2123,9 +2123,9 @@ namespace PelreLia.App
             btnClearPlaylist.Visible = btnAddToPlaylist.Visible = btnSavePlaylist.Visible = btnLoadPlaylist.Visible = PlaylistVisible;
             // The button row is sized so its share shrinks as row 2 grows. At 55.5 it gets
             // 500/55.5 ≈ 9.0 percent. At 37 it gets ≈ 13.5 percent.
-            var cueHeight = 500f / layout.RowStyles[2].Height;
-            playlistLayout.RowStyles[0].Height = 100 - cueHeight;
-            playlistLayout.RowStyles[1].Height = cueHeight;
+            var buttonRowShare = 500f / layout.RowStyles[2].Height;
+            playlistLayout.RowStyles[0].Height = 100 - buttonRowShare;
+            playlistLayout.RowStyles[1].Height = buttonRowShare;
 
             var width = playlistLayout.ClientSize.Width;
             var fullButtonWidth = (functionButtonLayout.GetColumnWidth(0, 0) * 2);
@@ -2136,9 +2136,9 @@ namespace PelreLia.App
 
         private void UpdateTimePanelButtons()
         {
-            var cueHeight = 500f / layout.RowStyles[2].Height;
-            timeLayout.RowStyles[0].Height = 100 - cueHeight;
-            timeLayout.RowStyles[1].Height = cueHeight;
+            var buttonRowShare = 500f / layout.RowStyles[2].Height;
+            timeLayout.RowStyles[0].Height = 100 - buttonRowShare;
+            timeLayout.RowStyles[1].Height = buttonRowShare;
 
             var width = timeLayout.ClientSize.Width;
             // Same rule as the playlist buttons, but reserving 2.5 button columns.
@@ -2207,11 +2207,11 @@ namespace PelreLia.App
             // The side margin is 15% of the width, clamped to 20–300, and the panel is at least
             // 600 wide. For 1147 this gives a 172 margin and a width of 803. For 640 it gives a
             // width of 600 and a left of 20.
-            var overlay = (int) (ClientSize.Width * PLAYLIST_SPLITTER_MIN_SIZE).Clamp(20, 300);
-            pnlSettings.Width = Math.Max(ClientSize.Width - (overlay * 2), 600);
-            overlay = (ClientSize.Width - pnlSettings.Width) / 2;
-            if(overlay < 0) overlay *= 2;
-            pnlSettings.Left = overlay;
+            var sideMargin = (int) (ClientSize.Width * PLAYLIST_SPLITTER_MIN_SIZE).Clamp(20, 300);
+            pnlSettings.Width = Math.Max(ClientSize.Width - (sideMargin * 2), 600);
+            sideMargin = (ClientSize.Width - pnlSettings.Width) / 2;
+            if(sideMargin < 0) sideMargin *= 2;
+            pnlSettings.Left = sideMargin;
         }
 
         private void UpdatePermissionsPanelSize()
@@ -2232,9 +2232,9 @@ namespace PelreLia.App
         /// </summary>
         internal Rectangle GetClientRect(Control from, Control to)
         {
-            Point from1 = PointToClient(from.PointToScreen(Point.Empty));
-            Point from2 = PointToClient(to.PointToScreen(new Point(to.Width, to.Height)));
-            return new Rectangle(from1, new Size(from2.X - from1.X, from2.Y - from1.Y));
+            Point topLeft = PointToClient(from.PointToScreen(Point.Empty));
+            Point bottomRight = PointToClient(to.PointToScreen(new Point(to.Width, to.Height)));
+            return new Rectangle(topLeft, new Size(bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y));
         }
 
         #endregion
