@@ -234,8 +234,7 @@ namespace PelreLia.App.Net
 
                             try
                             {
-                                Packet packet = new InvalidVersionPacket (new PacketInputStream (buffer, PREAMBLE_BYTES, segmentLength).ReadString (), protocolVersion);
-                                return packet;
+                                return new InvalidVersionPacket (new PacketInputStream (buffer, PREAMBLE_BYTES, segmentLength).ReadString (), protocolVersion);
                             }
                             catch (Exception e)
                             {

@@ -592,17 +592,16 @@ namespace PelreLia.App.Controls.Panels.Timeline
                 // Sized from a fixed template so the box does not change width as the digits
                 // change.
                 SizeF digiSize = g.MeasureString("-000:00:00", digiFont);
-                float timerWidth = 0.0f;
+                float cueBoxWidth = 0.0f;
 
                 float cueHeight = rect.Height - iconWidth * 2.0f;
-                int cueFrame = nextCue.Cue;
-                string cueString = cueFrame.ToString(CultureInfo.InvariantCulture);
+                string cueString = nextCue.Cue.ToString(CultureInfo.InvariantCulture);
 
                 if (nextCue.HasCue)
                 {
                     // The cue box is at least as wide as it is tall, plus an icon margin on each
                     // side.
-                    timerWidth = Math.Max(g.MeasureString(cueString, clockFont).Width, cueHeight) + iconWidth * 2.0f;
+                    cueBoxWidth = Math.Max(g.MeasureString(cueString, clockFont).Width, cueHeight) + iconWidth * 2.0f;
                 }
 
                 markerBrush = isThisType ? fillBrush : brush;
@@ -622,12 +621,12 @@ namespace PelreLia.App.Controls.Panels.Timeline
                         y - rect.Height);
                 }
 
-                width = timerWidth
+                width = cueBoxWidth
                     + digiSize.Width + iconWidth * 2.0f;
 
                 // The fill shrinks from full width one second out to nothing at the cue.
                 RectangleF progressBox =
-                    new RectangleF(x + timerWidth, y, flashAmount * (width - timerWidth), rect.Height);
+                    new RectangleF(x + cueBoxWidth, y, flashAmount * (width - cueBoxWidth), rect.Height);
 
                 g.DrawRectangle(fillPen, x + 1, y, width - 1, rect.Height);
                 g.FillRectangle(fillBrush, progressBox);
@@ -636,7 +635,7 @@ namespace PelreLia.App.Controls.Panels.Timeline
                     clockString,
                     digiFont,
                     fillBrush,
-                    x + iconWidth + timerWidth,
+                    x + iconWidth + cueBoxWidth,
                     y + rect.Height * 0.1f);
 
                 // Shows whole seconds remaining. For example, at Framerate 25 a delta of 30 shows
@@ -661,7 +660,7 @@ namespace PelreLia.App.Controls.Panels.Timeline
                     clockString,
                     digiFont,
                     bgBrush,
-                    x + iconWidth + timerWidth,
+                    x + iconWidth + cueBoxWidth,
                     y + rect.Height * 0.1f);
 
                 g.Clip = clip;
@@ -671,10 +670,10 @@ namespace PelreLia.App.Controls.Panels.Timeline
                     RectangleF cueBox = new RectangleF(
                         x + iconWidth,
                         y + iconWidth,
-                        timerWidth - iconWidth * 2.0f,
+                        cueBoxWidth - iconWidth * 2.0f,
                         cueHeight);
 
-                    g.FillRectangle(fillBrush, x, y, timerWidth, rect.Height);
+                    g.FillRectangle(fillBrush, x, y, cueBoxWidth, rect.Height);
                     g.FillRectangle(bgBrush, cueBox);
 
                     cueBox.X += rect.Height * 0.025f;
