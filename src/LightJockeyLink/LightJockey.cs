@@ -442,17 +442,16 @@ namespace PelreLia.LightJockeyLink
             if (ApplicationReady && Win32.SendMessage(handle, LJ_READY, 1, 0) >= 0x02020000)
             {
                 // A one-element array gives the struct an address that fixed can pin.
-                var x = new MasterIntensity[1] {masterIntensityData};
+                var masters = new MasterIntensity[1] {masterIntensityData};
                 // Use the copy data method since this overrides all masters, and is not usually sent regularly.
                 unsafe
                 {
                     // The pointer is pinned only inside this block, so the send must finish before
                     // the block exits.
-                    fixed (MasterIntensity* p = x)
+                    fixed (MasterIntensity* p = masters)
                     {
-                        // 0x10a is the same number as WMCopyOperation.SetIntensityMasters. The
-                        // size is 18 bytes: 9 flags plus 9 values.
-                        var cds = new Win32.COPYDATASTRUCT((IntPtr) REQUEST_BG_CUE_LIST, sizeof(MasterIntensity),
+                        // The size is 18 bytes: 9 flags plus 9 values.
+                        var cds = new Win32.COPYDATASTRUCT((IntPtr) (int) WMCopyOperation.SetIntensityMasters, sizeof(MasterIntensity),
                             (IntPtr) p);
                         Win32.SendCopyDataMessage(handle, _hWnd, ref cds);
                     }
@@ -465,8 +464,8 @@ namespace PelreLia.LightJockeyLink
 
         public bool SetMaster(byte master, byte value)
         {
-            var mf = new MasterIntensity(master, value);
-            return SetMasters(mf);
+            var intensity = new MasterIntensity(master, value);
+            return SetMasters(intensity);
         }
 
         public bool TriggerSequence(int sequence)
