@@ -76,12 +76,12 @@ namespace PelreLia.LightJockeyLink
             public fixed byte MasterFlags[9];
             public fixed byte MasterValues[9];
 
-            public MasterIntensity(byte MasterIndex, byte value)
+            public MasterIntensity(byte masterIndex, byte value)
                 : this()
             {
                 // Calling this() first zeroes both buffers, which C# requires before a struct
                 // constructor can call an instance method.
-                SetMaster(MasterIndex, value);
+                SetMaster(masterIndex, value);
             }
         }
 

@@ -254,7 +254,7 @@ namespace PelreLia.App.Controls.Panels {
 																		0,
 																		0});
 			this.nsCountdownSeconds.GotFocus += new System.EventHandler(this.PreventFocus);
-			this.nsCountdownSeconds.ValueChanged += new System.EventHandler(this.HandleCountownSecondsChanged);
+			this.nsCountdownSeconds.ValueChanged += new System.EventHandler(this.HandleCountdownSecondsChanged);
 			// 
 			// lblColours
 			// 

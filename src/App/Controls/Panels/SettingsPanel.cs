@@ -336,7 +336,7 @@ namespace PelreLia.App.Controls.Panels{
 		/// This handler has no updating guard. Setting Value when the panel is shown also saves and
 		/// raises CountdownSecondsChanged whenever the stored value differs. The range is 0 to 60.
 		/// </summary>
-		private void HandleCountownSecondsChanged(object sender, EventArgs e){
+		private void HandleCountdownSecondsChanged(object sender, EventArgs e){
 			Settings.Output.CountdownSeconds = (int)nsCountdownSeconds.Value;
 			Settings.Save();
 			OnCountdownSecondsChanged(Settings.Output.CountdownSeconds);

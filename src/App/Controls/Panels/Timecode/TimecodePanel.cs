@@ -13,13 +13,13 @@ namespace PelreLia.App.Controls.Panels.Timecode
 
 	public partial class TimecodePanel : DialogPanel, IPanel, ITickable
 	{
-		internal struct OverrrunTime
+		internal struct OverrunTime
 		{
-			internal static readonly List<OverrrunTime> Values = new List<OverrrunTime> ();
+			internal static readonly List<OverrunTime> Values = new List<OverrunTime> ();
 
 			private static int nextIndex = 0;
 
-			static OverrrunTime ()
+			static OverrunTime ()
 			{
 				ValueOf (0, "Disabled");
 				ValueOf (10);
@@ -36,7 +36,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 			internal int Seconds { get; }
 			internal string Text { get; }
 
-			private OverrrunTime (int seconds, string text = null)
+			private OverrunTime (int seconds, string text = null)
 			{
 				// Index matches the item's position in lstOverrun because every instance is
 				// appended to both lists in the same creation order. SelectedIndex relies on this.
@@ -49,7 +49,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 
 			public override string ToString () => Text;
 
-			internal static OverrrunTime ValueOf (int seconds, string text = null) => new OverrrunTime (seconds, text);
+			internal static OverrunTime ValueOf (int seconds, string text = null) => new OverrunTime (seconds, text);
 		}
 
 		private int frameOffset = 0;
@@ -121,11 +121,11 @@ namespace PelreLia.App.Controls.Panels.Timecode
 
 		public int OverrunSeconds
 		{
-			get => ((OverrrunTime)lstOverrun.SelectedItem).Seconds;
+			get => ((OverrunTime)lstOverrun.SelectedItem).Seconds;
 			set
 			{
 				var found = false;
-				foreach (var o in OverrrunTime.Values)
+				foreach (var o in OverrunTime.Values)
 				{
 					if (o.Seconds == value)
 					{
@@ -138,10 +138,10 @@ namespace PelreLia.App.Controls.Panels.Timecode
 
 				// A value outside the presets becomes a new entry. For example, 120 is shown as "2
 				// Minutes" and 45 falls back to "45 Seconds".
-				var newOverrrun = OverrrunTime
+				var newOverrun = OverrunTime
 					.ValueOf (value, value % 60 == 0 ? $"{value / 60} Minutes" : null);
-				lstOverrun.Items.Add (newOverrrun);
-				lstOverrun.SelectedIndex = newOverrrun.Index;
+				lstOverrun.Items.Add (newOverrun);
+				lstOverrun.SelectedIndex = newOverrun.Index;
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace PelreLia.App.Controls.Panels.Timecode
 		{
 			InitializeComponent ();
 
-			foreach (var o in OverrrunTime.Values) lstOverrun.Items.Add (o);
+			foreach (var o in OverrunTime.Values) lstOverrun.Items.Add (o);
 			foreach (TimecodeOutput o in Enum.GetValues(typeof(TimecodeOutput))) lstTimecodeOffset.Items.Add(o.DropdownName());
 		}
 
