@@ -417,8 +417,8 @@ namespace PelreLia.App.Controls
     private void UpdateFontSize()
     {
       // The countdown sample uses 8 for each seconds digit.
-      string tmpCD = CountdownFramesOnly ? "00" : countdownSeconds.ToString().ToDigitString("8") + ":00";
-      string tmpTC = highlight == HighlightType.ForwardOffset ? "00:00:00:00" : "000:00:00";
+      string countdownSample = CountdownFramesOnly ? "00" : countdownSeconds.ToString().ToDigitString("8") + ":00";
+      string timecodeSample = highlight == HighlightType.ForwardOffset ? "00:00:00:00" : "000:00:00";
 
       int borderX = DisplayRectangle.Width  - Margin.Horizontal;
       int borderY = DisplayRectangle.Height - Margin.Vertical;
@@ -441,7 +441,7 @@ namespace PelreLia.App.Controls
           {
             if (!tcDone)
             {
-              var tcSize = graphics.MeasureString(tmpTC, font);
+              var tcSize = graphics.MeasureString(timecodeSample, font);
               if (tcSize.Width > borderX || tcSize.Height > guideY)
               {
                 Font   = new Font(FontFamily, i - 1);
@@ -451,7 +451,7 @@ namespace PelreLia.App.Controls
             }
             if (!cdDone)
             {
-              var cdSize = graphics.MeasureString(tmpCD, font);
+              var cdSize = graphics.MeasureString(countdownSample, font);
               if (cdSize.Width > borderX || cdSize.Height > borderY)
               {
                 CountdownFont = new Font(FontFamily, i - 1);

@@ -151,8 +151,8 @@ namespace PelreLia.App.Outputs {
         /// OutputParam.Write. Button parameters are left out, and paramsOnly omits the Id.
         /// </summary>
         public string Write(bool paramsOnly = false) {
-            string paramVls = "(" + string.Join(",", parameters.Values.Where(p => p.Type != FieldValueType.Button).Select(p => p.Write())) + ")";
-            return paramsOnly ? paramVls : Id + paramVls;
+            string paramList = "(" + string.Join(",", parameters.Values.Where(p => p.Type != FieldValueType.Button).Select(p => p.Write())) + ")";
+            return paramsOnly ? paramList : Id + paramList;
         }
 
         /// <summary>

@@ -103,11 +103,11 @@ namespace PelreLia.App.Controls.Panels
       g.DrawRectangle(pen, cueRect);
 
       // The box width comes from a fixed sample, so it does not vary with the digits.
-      var provText = Settings.Display.Highlight.isForward()
+      var sampleText = Settings.Display.Highlight.isForward()
         ? Settings.Display.Highlight == HighlightType.ForwardOffset ? "00:00:00:00" : "00:00:00"
         : "-00:00:00";
 
-      var timeSize = g.MeasureString(provText, timeFont);
+      var timeSize = g.MeasureString(sampleText, timeFont);
       var timeRect = rect;
       timeRect.X += rect.Height * 1.2f;
       timeRect.Width = timeSize.Width;
