@@ -122,7 +122,6 @@ namespace PelreLia.App.Model
 							LoadLocalDataFile(cueListFile, hostName);
 							OnChanged();
 						});
-					return;
 				}
 				return;
 			}
