@@ -41,7 +41,7 @@ namespace PelreLia.Tests {
         [Fact]
         public void SavedSettingsComeBackAndANewerFileIsKept() {
             Settings.Colours.ForeColour = Color.FromArgb(0x12, 0x34, 0x56);
-            Settings.Connection.HostName = "STAGE-LEFT";
+            Settings.Connection.HostName = "stage-left";
             Settings.Output.Outputs.Add("ArtNet(interface=d(127.0.0.1),streamId=i(69))");
             Settings.Save();
             Restart();

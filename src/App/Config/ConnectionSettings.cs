@@ -7,9 +7,8 @@ namespace PelreLia.App.Config
     internal sealed class ConnectionSettings : ISettings
     {
         /// <summary>
-        /// Allows 0 to 15 characters: upper-case letters, digits and the listed symbols. The match
-        /// is case-sensitive and runs before upper-casing, so any lower-case letter clears the
-        /// name.
+        /// Allows 0 to 15 characters: upper-case letters, digits and the listed symbols. Verify
+        /// matches the upper-cased name, so lower-case letters are upper-cased.
         /// </summary>
         internal static readonly Regex PATTERN_VALID_HOSTNAME = new Regex(@"(^[A-Z\d_\!\@\#\$\%\^\(\)\-'\{\}\.~]{0,15}$)");
 
@@ -59,7 +58,7 @@ namespace PelreLia.App.Config
             // Limited to 100 ms..60 s; 50 becomes 100.
             TimeoutMs = TimeoutMs.Clamp(100, 60000);
 
-            if (!PATTERN_VALID_HOSTNAME.IsMatch(HostName))
+            if (!PATTERN_VALID_HOSTNAME.IsMatch(HostName.ToUpperInvariant()))
                 HostName = "";
 
             HostName = HostName.ToUpperInvariant();
