@@ -73,8 +73,8 @@ namespace PelreLia.App.Model
 		{
 			// A '*' anywhere means all types. Letters matching no type are ignored, so "xyz"
 			// yields None rather than defaultType.
-			if (str.Contains("*")) return ALL_TYPES;
 			if (string.IsNullOrWhiteSpace(str)) return defaultType;
+			if (str.Contains("*")) return ALL_TYPES;
 
 			var types = Enum.GetValues(typeof(CueType));
 
