@@ -36,6 +36,10 @@ namespace PelreLia.Tests {
             Assert.Equal("Intro", first.Section.Name);
             Assert.Equal(Color.FromArgb(0x11, 0x22, 0x33).ToArgb(), first.Section.Colours.Single().ToArgb());
             Assert.Null(read.Last().Section);
+
+            // A file at another rate counts back from its own length: 5 s before the end of 20 s.
+            read.FromString("F25/500\n[2] -00:05:00 g");
+            Assert.Equal(30 * 15, read.Single().Frame);
         }
 
         [Fact]

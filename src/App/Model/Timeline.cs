@@ -202,7 +202,8 @@ namespace PelreLia.App.Model {
 					sourceFramerate = int.Parse(m.Groups["rate"].Value);
 					// The length is converted from the file's rate to the timeline rate reset
 					// above.
-					TotalFrames = sourceTotalFrames = AppExtensions.ConvertFrameRate(int.Parse(m.Groups["total"].Value), sourceFramerate, Framerate);
+					sourceTotalFrames = int.Parse(m.Groups["total"].Value);
+					TotalFrames = AppExtensions.ConvertFrameRate(sourceTotalFrames, sourceFramerate, Framerate);
 					seenHeader = true;
 					continue;
 				}
