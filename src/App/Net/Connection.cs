@@ -442,11 +442,11 @@ namespace PelreLia.App.Net
 						// socket on the machine bind PORT.
 						multicastSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
-						// Join IPv4/IPv6 multicast group
-						SocketExtensions.JoinMulticastGroup(multicastSocket.Client, multicastAddress, ServerAddress);
-
 						// Bind IPv4/IPv6 multicast socket
 						multicastSocket.Client.Bind(new IPEndPoint(IPAddress.Any, PORT));
+
+						// Join IPv4/IPv6 multicast group
+						SocketExtensions.JoinMulticastGroup(multicastSocket.Client, multicastAddress, ServerAddress);
 						bound = false;
 					}
 
