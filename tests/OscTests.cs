@@ -8,13 +8,14 @@ namespace PelreLia.Tests {
     public class OscTests {
         [Fact]
         public void MessageEncodesAlignedBigEndianArguments() {
-            byte[] bytes = new OSCMessage("/cue", 258, 1.5f, "go", new byte[] { 9, 8, 7 }).GetBytes();
+            byte[] bytes = new OSCMessage("/cue", 258, 1.5f, "go", new byte[] { 9, 8, 7 }, 'A').GetBytes();
 
-            byte[] expected = Encoding.ASCII.GetBytes("/cue\0\0\0\0,ifsb\0\0\0")
+            byte[] expected = Encoding.ASCII.GetBytes("/cue\0\0\0\0,ifsbc\0\0")
                 .Concat(new byte[] { 0, 0, 1, 2 })
                 .Concat(new byte[] { 0x3F, 0xC0, 0, 0 })
                 .Concat(Encoding.ASCII.GetBytes("go\0\0"))
-                .Concat(new byte[] { 0, 0, 0, 3, 9, 8, 7, 0 }).ToArray();
+                .Concat(new byte[] { 0, 0, 0, 3, 9, 8, 7, 0 })
+                .Concat(new byte[] { 0, 0, 0, 0x41 }).ToArray();
             Assert.Equal(expected, bytes);
 
             var read = OSCPacket.Parse<OSCMessage>(bytes);
@@ -23,6 +24,7 @@ namespace PelreLia.Tests {
             Assert.Equal(1.5f, read.Arguments[1]);
             Assert.Equal("go", read.Arguments[2]);
             Assert.Equal(new byte[] { 9, 8, 7 }, read.Arguments[3]);
+            Assert.Equal('A', read.Arguments[4]);
         }
 
         [Fact]

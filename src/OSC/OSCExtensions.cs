@@ -45,9 +45,8 @@ namespace PelreLia.OSC
                 case double d:
                     return double.IsPositiveInfinity(d) ? new byte[0] : BigEndian(BitConverter.GetBytes(d));
                 case char c:
-                    // OSCInputStream.ReadChar takes the character from the first two bytes.
-                    byte[] cb = BigEndian(BitConverter.GetBytes(c));
-                    return new byte[] { cb[0], cb[1], 0, 0 };
+                    // Sent as a 32-bit int, so the character is in the last byte.
+                    return BigEndian(BitConverter.GetBytes((int)c));
                 case string s:
                     byte[] sb = new byte[s.AlignedLength()];
                     Encoding.ASCII.GetBytes(s, 0, s.Length, sb, 0);

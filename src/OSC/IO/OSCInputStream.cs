@@ -298,7 +298,7 @@ namespace PelreLia.OSC.IO
 
         public char ReadChar() {
             var bytes = ReadBigEndian(4);
-            return BitConverter.ToChar(bytes, 2);
+            return BitConverter.ToChar(bytes, 0);
         }
 
         public Timetag ReadTimetag() {
