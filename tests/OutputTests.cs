@@ -85,6 +85,12 @@ namespace PelreLia.Tests {
                 output.OnTick();
                 Assert.True(received.TryTake(out OSCPacket time, 3000));
                 Assert.Equal(30 * 3723 + 5, (int)((OSCBundle)time).Messages.Single().Arguments.Single());
+
+                // A written channel goes out on the next tick.
+                output[5] = 200;
+                output.OnTick();
+                Assert.True(received.TryTake(out OSCPacket channel, 3000));
+                Assert.Equal("/pelrelia/channel/0/5 200", ((OSCMessage)channel).Address + " " + ((OSCMessage)channel).Arguments.Single());
             } finally {
                 output.Stop();
                 listener.Close();

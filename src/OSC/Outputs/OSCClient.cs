@@ -250,6 +250,15 @@ namespace PelreLia.OSC.Outputs
                 timeDirty = false;
                 SendTime();
             }
+
+            lock (dirtyChannels)
+            {
+                foreach (int index in dirtyChannels)
+                {
+                    SendChannel(index, channel[index]);
+                }
+                dirtyChannels.Clear();
+            }
         }
 
         public override void OnEvent(OutputEvent e, params object[] args)
