@@ -68,6 +68,18 @@ namespace PelreLia.Tests {
                 using (var bitmap = new System.Drawing.Bitmap(400, 40))
                 using (var g = System.Drawing.Graphics.FromImage(bitmap))
                     host.Draw(g, host.Rect);
+                // A checkbox toggles only when pressed and released on it.
+                var refresh = fields.Single(f => f.Param.Id == "refresh").Field;
+                var box = new System.Drawing.PointF(refresh.Rect.X + 5, refresh.Rect.Y + refresh.Rect.Height / 2);
+                var beside = new System.Drawing.PointF(host.Rect.X / 2, host.Rect.Y + 2);
+                Show.Click(app, oscPanel, beside, "mousedown 1");
+                Show.Click(app, oscPanel, box, "mouseup 1");
+                Assert.True(osc["refresh"].BoolValue);
+                Show.Click(app, oscPanel, box, "mousedown 1");
+                Show.Click(app, oscPanel, beside, "mouseup 1");
+                Assert.True(osc["refresh"].BoolValue);
+                Show.Click(app, oscPanel, box);
+                Assert.False(osc["refresh"].BoolValue);
                 manager.Remove(artNet);
                 Assert.Contains("OSCClient($universe=i(0),protocol=c(udp),host=s9(127.0.0.1),port=i(9124)", Config);
                 Assert.DoesNotContain("ArtNet(", Config);

@@ -26,6 +26,7 @@ namespace PelreLia.App.Controls.Fields {
 
 		private bool value;
 		private string text = "";
+		private bool mouseDown;
 
 		internal override Field Accept(FieldValue param) {
 			base.Accept(param);
@@ -36,19 +37,22 @@ namespace PelreLia.App.Controls.Fields {
 		}
 
 		/// <summary>
-		/// Press handling is empty; the toggle happens only on release.
+		/// A left press on the field is remembered; the toggle happens only on a release over it.
 		/// </summary>
-		internal override void OnMouseDown(int x, int y, MouseButtons buttons) { }
+		internal override void OnMouseDown(int x, int y, MouseButtons buttons) {
+			mouseDown = buttons == MouseButtons.Left;
+		}
 
 		protected override void OnMouseMove(int x, int y, MouseButtons buttons) { }
 		protected override void OnMouseDrag(int x, int y, MouseButtons buttons) { }
 
 		protected override void OnMouseUp(int x, int y, MouseButtons buttons) {
 			// Toggles before submitting, so Changed is raised before Submitted.
-			if (buttons == MouseButtons.Left) {
+			if (buttons == MouseButtons.Left && mouseDown && Rect.Contains(x, y)) {
 				Checked = !Checked;
 				OnSubmit();
 			}
+			mouseDown = false;
 		}
 
 		protected override void Draw(Graphics g, Pen pen, Pen borderPen, Brush brush, Brush bgBrush,
