@@ -44,6 +44,15 @@ namespace PelreLia.Tests {
             Assert.Equal("track.wav", read.File);
             Assert.Equal(data, read.Data);
             Assert.True(read.Valid);
+
+            // A packet that lost a segment is dropped when the next one starts; nothing is kept
+            // for the sender once that one is joined.
+            Assert.Null(Packet.Read(new FileTransferPacket("SERVER", "lost.wav", null, DateTime.UtcNow, data.Length, 0, data).Write()[0], From));
+            Assert.Null(Packet.Read(buffers[0], From));
+            Assert.Null(Packet.Read(buffers[1], From));
+            Assert.NotNull(Packet.Read(buffers[2], From));
+            var incoming = (System.Collections.IDictionary)typeof(Packet).GetField("incoming", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.False(incoming.Contains(From));
         }
 
         [Fact]

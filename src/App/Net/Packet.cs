@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -108,7 +109,7 @@ namespace PelreLia.App.Net
 
         private static ushort nextIndex = 0;
 
-        private static readonly IDictionary<IPEndPoint, Packet[]> incoming = new Dictionary<IPEndPoint, Packet[]> ();
+        private static readonly IDictionary<IPEndPoint, Packet[]> incoming = new ConcurrentDictionary<IPEndPoint, Packet[]> ();
 
         /// <summary>
         /// True if the communication is Client to Server (false if it is Server to Client)
@@ -323,6 +324,9 @@ namespace PelreLia.App.Net
             if (packet != null)
                 return packet;
 
+            // A sender writes all segments of one packet before the next, so a packet still
+            // partial when another starts has lost a segment and is dropped.
+            Array.Clear (packets, 0, packets.Length);
             packet = CreatePacket (packetType, packetIndex);
             packet.receiveBuffer = new byte[segments * MAX_PAYLOAD_SIZE];
             packet.receivedSegments = new bool[segments];
@@ -335,7 +339,8 @@ namespace PelreLia.App.Net
             if (!incoming.ContainsKey (remoteIpEndPoint))
                 return;
 
-            incoming[remoteIpEndPoint][packetIndex] = null;
+            // The table holds no other packet, so the sender's entry goes with it.
+            incoming.Remove (remoteIpEndPoint);
         }
 
         private static Packet CreatePacket (Type packetType, ushort packetIndex)
